@@ -1,0 +1,13 @@
+namespace DBDataLayerV2
+{
+    public class tblServiceNames_ServiceName
+    {
+        public int ServiceNameID { get; set; }
+        public string Name { get; set; }
+
+        public tblServiceNames_ServiceName()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace FENLAFEN.WindowsBLE
+{
+    /// <summary>
+    /// Keeps the last connect arguments so the parameterless connect can reopen with them.
+    /// </summary>
+    class MTBLENDevice : BLENDevice
+    {
+        private class ConnectionSettings
+        {
+            public string DevicePath;
+            public string DeviceID;
+            public Action<bool> StateChangedEventHandler;
+            public Action<byte[]> NotificationReceivedEventHandler;
+        }
+
+        private ConnectionSettings m_connectionSettings = null;
+        
+        public static List<BLEDeviceInformation> GetDevices(Guid interfaceUUID)
+        {
+            return FindDevices(interfaceUUID);
+        }
+
+        protected override void Dispose(bool bDisposing)
+        {
+            base.Dispose(bDisposing);
+        }
+
+        public void connect()
+        {
+            if (m_connectionSettings != null)
+            {
+                Open(m_connectionSettings.DevicePath, m_connectionSettings.DeviceID, 
+                    m_connectionSettings.StateChangedEventHandler, m_connectionSettings.NotificationReceivedEventHandler);
+            }
+        }
+
+        public void connect(string devicePath, string deviceID, Action<bool> stateChangedEventHandler, Action<byte[]> notificationReceivedEventHandler)
+        {
+            m_connectionSettings = new ConnectionSettings() {
+                DevicePath = devicePath,
+                DeviceID = deviceID,
+                StateChangedEventHandler = stateChangedEventHandler,
+                NotificationReceivedEventHandler = notificationReceivedEventHandler
+            };
+            // Open runs on a thread-pool task, so connect returns at once. Success or failure is
+            // seen only through the state-changed handler.
+            Task.Factory.StartNew((obj) => {
+                MTBLENDevice ble = obj as MTBLENDevice;
+                if (ble == null)
+                {
+                    return;
+                }
+                ble.connect();
+            }, this);
+        }
+
+        public void disconnect()
+        {
+            Close();
+        }
+    }
+}
