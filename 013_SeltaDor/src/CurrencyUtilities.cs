@@ -20,7 +20,7 @@ namespace SeltaDor
         /// </summary>
         /// <param name="dollars"></param>
         /// <returns></returns>
-        public static int DollarsToCents(double dollars)
+        public static int DollarsToCents(this double dollars)
         {
             // The cent count is rounded, not truncated, so a double such as 0.29 (stored as
             // 0.28999...) still gives 29; midpoints round away from zero, so 1.005 gives 101 and
@@ -74,7 +74,7 @@ namespace SeltaDor
         /// </summary>
         /// <param name="amount"></param>
         /// <returns></returns>
-        public static double Round(double amount)
+        public static double Round(this double amount)
         {
             // Midpoints round away from zero rather than to even, matching DollarsToCents.
             return Math.Round(amount,2, MidpointRounding.AwayFromZero);
@@ -84,7 +84,7 @@ namespace SeltaDor
         /// </summary>
         /// <param name="amount"></param>
         /// <returns></returns>
-        public static decimal Round(decimal amount)
+        public static decimal Round(this decimal amount)
         {
             return Math.Round(amount, 2, MidpointRounding.AwayFromZero);
         }

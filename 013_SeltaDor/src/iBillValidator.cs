@@ -71,5 +71,9 @@ namespace SeltaDor
         /// Occurs when a bill is returned	
         /// </summary>
         event EventHandler<EventArgs> BillReturned;
+        /// <summary>
+        /// True while the validator is connected
+        /// </summary>
+        bool Connected { get; }
     }
 }

@@ -464,12 +464,12 @@ namespace DBLayerV2Utilities.Utilities
 
         public int getOutstandingDebt(string maskedData)
         {
-            return db.getOutstandingTransactionsValue(maskedData, OfflineTransactionTypes.Debt.ToString());
+            return db.getOutstandingTransactionsValue(maskedData, OfflineTransactionTypes.Sale.ToString());
         }
 
         public int getOutstandingIncome(string maskedData)
         {
-            return db.getOutstandingTransactionsValue(maskedData, OfflineTransactionTypes.Income.ToString());
+            return db.getOutstandingTransactionsValue(maskedData, OfflineTransactionTypes.LoyaltyRefill.ToString());
         }
 
         public bool TokenCardHasPendingTransactions(string cardID)

@@ -1841,7 +1841,7 @@ namespace Talmemex.FinancialManagement
                             if (OfflineTransactionsAllowed)
                             {
                                 logger.Error(e, "Error: Storing offline AddCreditCash");
-                                Storage.StoreOfflineToken(cash, token.Token, token.CardID,OfflineTransactionTypes.Refill,token.MaskedTrackData);
+                                Storage.StoreOfflineToken(cash, token.Token, token.CardID,OfflineTransactionTypes.LoyaltyRefill,token.MaskedTrackData);
                                 HasPendingOfflineTransactions = true;
                                 //Update the items sale time
                                 items.SaleTime = DateTime.Now;
@@ -1958,7 +1958,7 @@ namespace Talmemex.FinancialManagement
                                 // LoyaltySwipe must have been set by a REPLENISH or REPLENISH_CASH
                                 // swipe; setLoyaltyCard alone leaves it null.
                                 Storage.StoreOfflineAuth(cash, LoyaltySwipe.CardData, LoyaltySwipe.UnencryptedDataLen, LoyaltySwipe.KeySerialNumber,
-                                                        OfflineTransactionTypes.Refill, LoyaltySwipe.MaskedTrack2Data, swipeTransactionID);
+                                                        OfflineTransactionTypes.LoyaltyRefill, LoyaltySwipe.MaskedTrack2Data, swipeTransactionID);
                                 HasPendingOfflineTransactions = true;
                                 //Update the items sale time
                                 items.SaleTime = DateTime.Now;
@@ -2311,11 +2311,11 @@ namespace Talmemex.FinancialManagement
                     if (lastAuthType != TransactionType.Token)
                     {
                         Storage.StoreOfflineAuth(amount + CurrencyUtilities.DollarsToCents(additionalCharges), CachedCard1.CardData, CachedCard1.UnencryptedDataLen, CachedCard1.KeySerialNumber
-                                                , OfflineTransactionTypes.PaymentCredit, CachedCard1.MaskedTrack2Data, swipeTransactionID);
+                                                , OfflineTransactionTypes.Sale, CachedCard1.MaskedTrack2Data, swipeTransactionID);
                     }
                     else
                     {
-                        Storage.StoreOfflineToken(amount + CurrencyUtilities.DollarsToCents(additionalCharges), cachedToken.Token, cachedToken.CardID, OfflineTransactionTypes.PaymentCredit, cachedToken.MaskedTrackData);
+                        Storage.StoreOfflineToken(amount + CurrencyUtilities.DollarsToCents(additionalCharges), cachedToken.Token, cachedToken.CardID, OfflineTransactionTypes.Sale, cachedToken.MaskedTrackData);
                     }
                     HasPendingOfflineTransactions = true;
                     #endregion
@@ -2340,7 +2340,7 @@ namespace Talmemex.FinancialManagement
         /// </summary>
         private long runOfflineCardAuths(long transID)
         {
-            List<PendingAuth> pendingAuths = Storage.GetPendingAuths(OfflineTransactionTypes.PaymentCredit);
+            List<PendingAuth> pendingAuths = Storage.GetPendingAuths(OfflineTransactionTypes.Sale);
             if (pendingAuths != null && pendingAuths.Count() > 0)
             {
                 logger.Info("Running Offline Transactions, Attempting to send {0} Pending Transactions", pendingAuths.Count());
@@ -2423,7 +2423,7 @@ namespace Talmemex.FinancialManagement
         /// </summary>
         private long runOfflineTokenSales(long transID)
         {
-            List<PendingToken> pendingTokenSales = Storage.GetPendingTokens(OfflineTransactionTypes.PaymentCredit);
+            List<PendingToken> pendingTokenSales = Storage.GetPendingTokens(OfflineTransactionTypes.Sale);
             foreach (PendingToken tok in pendingTokenSales)
             {
                 try
@@ -2532,7 +2532,7 @@ namespace Talmemex.FinancialManagement
         /// </summary>
         public long runOfflineLoyaltyRefills(long transID)
         {
-            List<PendingAuth> pendingRefills = Storage.GetPendingAuths(OfflineTransactionTypes.Refill);
+            List<PendingAuth> pendingRefills = Storage.GetPendingAuths(OfflineTransactionTypes.LoyaltyRefill);
             if (pendingRefills != null && pendingRefills.Count() > 0)
             {
                 logger.Info("Running Pending Refills, Attempting to send {0} Pending Refills", pendingRefills.Count());
@@ -2587,7 +2587,7 @@ namespace Talmemex.FinancialManagement
         /// </summary>
         public long runOfflineLoyaltyTokenRefills(long transID)
         {
-            List<PendingToken> pendingTokenRefills = Storage.GetPendingTokens(OfflineTransactionTypes.Refill);
+            List<PendingToken> pendingTokenRefills = Storage.GetPendingTokens(OfflineTransactionTypes.LoyaltyRefill);
             if (pendingTokenRefills != null && pendingTokenRefills.Count() > 0)
             {
                 logger.Info("Running Pending Refills, Attempting to send {0} Pending Refills", pendingTokenRefills.Count());
