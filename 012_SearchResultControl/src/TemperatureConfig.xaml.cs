@@ -13,14 +13,14 @@ namespace SearchResultControl
     public partial class TemperatureConfig : UserControl
     {
         /// <summary>
-        /// Sentinel value. As a reading it means no valid value; as a threshold it shows as "OFF".
-        /// Temperatures elsewhere are in tenths of a degree F.
+        /// Sentinel threshold value, shown as "OFF". A reading of null means no valid value.
+        /// Readings are in degrees F as the sensor board reports them; thresholds in whole degrees F.
         /// </summary>
         private const int BAD_SENSOR = 65535;
         private string _formattedTemperature;
 
         /// <summary>
-        /// Raised after a machine is picked from the drop-down, once MachineID and the reset
+        /// Raised after an area is picked from the drop-down, once AreaId and the reset
         /// thresholds are already set.
         /// </summary>
         public event EventHandler<EventArgs> IndexChanged;
@@ -29,25 +29,25 @@ namespace SearchResultControl
         /// refreshed.
         /// </summary>
         public event EventHandler<EventArgs> ValueChanged;
-        public int MachineID { get; private set; }
+        public int AreaId { get; private set; }
         public int TemperatureSensorID { get; private set; }
         public Guid ControlID { get; private set; }
-        public int CurrentTemperature { get; private set; }
+        public decimal? CurrentTemperature { get; private set; }
         public int WarningTemperature { get; private set; }
-        public int CriticalTemperature { get; private set; }
-        public int AlertDelay { get; private set; }
+        public int ShutdownTemperature { get; private set; }
+        public int WarningDuration { get; private set; }
         public List<ComboBoxItem> itemList { get; set; }
         public bool Faulted { get; private set; }
 
         /// <summary>
-        /// curTemp is in tenths of a degree, or BAD_SENSOR. Thresholds and delay start at 0 until
+        /// curTemp is in degrees F, or null. Thresholds and delay start at 0 until
         /// SetTempsAndDelay is called.
         /// </summary>
-        public TemperatureConfig(int tempID, int curTemp, Guid ID)
+        public TemperatureConfig(int tempID, decimal? curTemp, int areaId, Guid ID)
         {
             InitializeComponent();
 
-            MachineID = 0;
+            AreaId = areaId;
             ControlID = ID;
             Faulted = false;
 
@@ -56,12 +56,12 @@ namespace SearchResultControl
             
             tbTempID.Text = "Sensor #" + TemperatureSensorID.ToString();
 
-            if (CriticalTemperature != BAD_SENSOR)
+            if (ShutdownTemperature != BAD_SENSOR)
             {
-                if (CriticalTemperature > 990)
-                    CriticalTemperature = 990;
-                if (WarningTemperature > CriticalTemperature)
-                    WarningTemperature = CriticalTemperature;
+                if (ShutdownTemperature > 99)
+                    ShutdownTemperature = 99;
+                if (WarningTemperature > ShutdownTemperature)
+                    WarningTemperature = ShutdownTemperature;
             }
 
             itemList = new List<ComboBoxItem>();
@@ -71,24 +71,24 @@ namespace SearchResultControl
 
         /// <summary>
         /// Redraws all text from the properties. Tenths are shown only for the current reading;
-        /// thresholds are cut to whole degrees, for example 855 shows "85°F".
+        /// thresholds are whole degrees, for example 85 shows "85°F".
         /// </summary>
         public void UpdateUI()
         {
-            if (AlertDelay > 99)
-                AlertDelay = 99;
+            if (WarningDuration > 99)
+                WarningDuration = 99;
 
-            if (CurrentTemperature == BAD_SENSOR)
+            if (CurrentTemperature == null)
             {
                 tbCurrentTemp.Text = "--.-°F";
                 tbCurrentTemp.Foreground = Brushes.LightGray;
             }
             else
             {
-                tbCurrentTemp.Text = FormatTemperature(CurrentTemperature);
+                tbCurrentTemp.Text = FormatTemperature(CurrentTemperature.Value);
                 // Critical is tested before warning, so red wins when both thresholds are reached.
                 // A reading below an "OFF" (65535) threshold never triggers that colour.
-                if (CurrentTemperature >= CriticalTemperature)
+                if (CurrentTemperature >= ShutdownTemperature)
                     tbCurrentTemp.Foreground = Brushes.Red;
                 else if (CurrentTemperature >= WarningTemperature)
                     tbCurrentTemp.Foreground = Brushes.Yellow;
@@ -98,29 +98,29 @@ namespace SearchResultControl
 
             if (WarningTemperature < BAD_SENSOR)
             {
-                tbWarnTemp.Text = (WarningTemperature / 10).ToString() + "°F";
+                tbWarnTemp.Text = WarningTemperature.ToString() + "°F";
             }
             else
             {
                 tbWarnTemp.Text = "OFF";
             }
 
-            if (CriticalTemperature < BAD_SENSOR)
+            if (ShutdownTemperature < BAD_SENSOR)
             {
-                tbCritTemp.Text = (CriticalTemperature / 10).ToString() + "°F";
+                tbCritTemp.Text = ShutdownTemperature.ToString() + "°F";
             }
             else
             {
                 tbCritTemp.Text = "OFF";
             }
 
-            if (AlertDelay > 0)
+            if (WarningDuration > 0)
             {
-                tbAlertDelay.Text = AlertDelay.ToString();
+                tbAlertDelay.Text = WarningDuration.ToString();
             }
             else
             {
-                // Negative delays are shown as "0" without changing AlertDelay.
+                // Negative delays are shown as "0" without changing WarningDuration.
                 tbAlertDelay.Text = "0";
             }
         }
@@ -132,8 +132,8 @@ namespace SearchResultControl
         }
 
         /// <summary>
-        /// Index 0 is always the "DISABLED" entry with Tag 0. Fill itemList with boxed int Tags
-        /// first, because SetMachineID and the drop-down handler read Tag as int.
+        /// Index 0 is always the "DISABLED" entry with Tag 0. Fill itemList first; SetAreaId and
+        /// the drop-down handler read each Tag as an int, boxed or as its string.
         /// </summary>
         public void InitComboBox()
         {
@@ -188,60 +188,59 @@ namespace SearchResultControl
         public void SetTempsAndDelay(int warnTemp, int critTemp, int delay)
         {
             WarningTemperature = warnTemp;
-            CriticalTemperature = critTemp;
-            AlertDelay = delay;
+            ShutdownTemperature = critTemp;
+            WarningDuration = delay;
 
             UpdateUI();
         }
 
         /// <summary>
-        /// Tag.Equals(ID) only matches a boxed int. With no match, the selection and MachineID are
-        /// left unchanged; with duplicates, the last match wins.
+        /// With no match, the selection and AreaId are left unchanged; with duplicates, the last
+        /// match wins.
         /// </summary>
-        public void SetMachineID(int ID)
+        public void SetAreaId(int ID)
         {
             foreach (ComboBoxItem item in cbTempVMIDs.Items)
             {
-                if (item.Tag.Equals(ID))
+                if (Convert.ToInt32(item.Tag) == ID)
                 {
                     cbTempVMIDs.SelectedIndex = cbTempVMIDs.Items.IndexOf(item);
-                    MachineID = ID;
+                    AreaId = ID;
                 }
             }
         }
 
         /// <summary>
-        /// Feed raw tenths, for example 725 displays "72.5°F".
+        /// Degrees F, for example 72.5 displays "72.5°F".
         /// </summary>
-        public void SetTemperature(int temp)
+        public void SetTemperature(decimal temp)
         {
             CurrentTemperature = temp;
             UpdateUI();
         }
 
         /// <summary>
-        /// Readings above 999 are capped at "99.9°F". For 725 the result is 72 and 5, giving
-        /// "72.5°F".
+        /// Readings above 99.9 are capped at "99.9°F". 72.5 gives "72.5°F".
         /// </summary>
-        private string FormatTemperature(int val)
+        private string FormatTemperature(decimal val)
         {
             string result = "";
-            if (val > 999)
+            if (val > 99.9M)
                 result = "99.9°F";
             else
-                result = String.Format(String.Format("{0}.{1}°F", val / 10, Math.Abs(val % 10)));
+                result = String.Format("{0:0.0}°F", val);
 
             return result;
         }
 
         /// <summary>
-        /// Fires even if the selection did not change. Choosing a machine sets thresholds to 0, and
+        /// Fires even if the selection did not change. Choosing an area sets thresholds to 0, and
         /// "DISABLED" sets them to OFF. Both reset the delay.
         /// </summary>
         private void cbTempVMIDs_DropDownClosed(object sender, EventArgs e)
         {
             ComboBoxItem item = cbTempVMIDs.SelectedItem as ComboBoxItem;
-            MachineID = (int)item.Tag;
+            AreaId = Convert.ToInt32(item.Tag);
 
             ClearControl();
 
@@ -256,20 +255,20 @@ namespace SearchResultControl
 
         private void btnWarnTempAdd_Click(object sender, RoutedEventArgs e)
         {
-            // Pressing + at 990 (99°F) turns warning OFF. The check below then also turns critical
+            // Pressing + at 99°F turns warning OFF. The check below then also turns critical
             // OFF.
-            if (WarningTemperature < 990)
+            if (WarningTemperature < 99)
             {
-                WarningTemperature += 10;
+                WarningTemperature += 1;
             }
             else
             {
                 WarningTemperature = BAD_SENSOR;
             }
 
-            if (WarningTemperature > CriticalTemperature)
+            if (WarningTemperature > ShutdownTemperature)
             {
-                CriticalTemperature = WarningTemperature;
+                ShutdownTemperature = WarningTemperature;
             }
 
             ClearControl();
@@ -279,17 +278,17 @@ namespace SearchResultControl
 
         private void btnWarnTempSubtract_Click(object sender, RoutedEventArgs e)
         {
-            // Steps down from OFF to 1000 first, so the next press gives 990.
-            if (WarningTemperature > 1000)
-                WarningTemperature = 1000;
+            // Steps down from OFF to 100 first, so the next press gives 99.
+            if (WarningTemperature > 100)
+                WarningTemperature = 100;
 
-            if (WarningTemperature > -100)
+            if (WarningTemperature > -10)
             {
-                WarningTemperature -= 10;
+                WarningTemperature -= 1;
             }
             else
             {
-                WarningTemperature = -100;
+                WarningTemperature = -10;
             }
 
             ClearControl();
@@ -301,13 +300,13 @@ namespace SearchResultControl
         {
             // Raising critical never moves warning; only the warning + and critical - buttons keep
             // warning at or below critical.
-            if (CriticalTemperature < 990)
+            if (ShutdownTemperature < 99)
             {
-                CriticalTemperature += 10;
+                ShutdownTemperature += 1;
             }
             else
             {
-                CriticalTemperature = BAD_SENSOR;
+                ShutdownTemperature = BAD_SENSOR;
             }
 
             ClearControl();
@@ -317,23 +316,23 @@ namespace SearchResultControl
 
         private void btnCritTempSubtract_Click(object sender, RoutedEventArgs e)
         {
-            if (CriticalTemperature > 1000)
-                CriticalTemperature = 1000;
+            if (ShutdownTemperature > 100)
+                ShutdownTemperature = 100;
 
-            if (CriticalTemperature > -100)
+            if (ShutdownTemperature > -10)
             {
-                CriticalTemperature -= 10;
+                ShutdownTemperature -= 1;
             }
             else
             {
-                CriticalTemperature = -100;
+                ShutdownTemperature = -10;
             }
 
-            // Keeps warning at or below critical after lowering, for example critical 300 and
-            // warning 310 give warning 300.
-            if (CriticalTemperature < WarningTemperature)
+            // Keeps warning at or below critical after lowering, for example critical 30 and
+            // warning 31 give warning 30.
+            if (ShutdownTemperature < WarningTemperature)
             {
-                WarningTemperature = CriticalTemperature;
+                WarningTemperature = ShutdownTemperature;
             }
 
             ClearControl();
@@ -343,13 +342,13 @@ namespace SearchResultControl
 
         private void btnAlertDelayAdd_Click(object sender, RoutedEventArgs e)
         {
-            if (AlertDelay < 99)
+            if (WarningDuration < 99)
             {
-                AlertDelay += 1;
+                WarningDuration += 1;
             }
             else
             {
-                AlertDelay = 99;
+                WarningDuration = 99;
             }
 
             ClearControl();
@@ -359,13 +358,13 @@ namespace SearchResultControl
 
         private void btnAlertDelaySubtract_Click(object sender, RoutedEventArgs e)
         {
-            if (AlertDelay > 0)
+            if (WarningDuration > 0)
             {
-                AlertDelay -= 1;
+                WarningDuration -= 1;
             }
             else
             {
-                AlertDelay = 0;
+                WarningDuration = 0;
             }
 
             ClearControl();

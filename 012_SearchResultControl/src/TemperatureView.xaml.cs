@@ -16,12 +16,12 @@ namespace SearchResultControl
         /// <summary>
         /// Raised only by the RESET button, which is visible only after ShowReset(true).
         /// </summary>
-        public event EventHandler<EventArgs> ResetSensor;
+        public event EventHandler ResetSensor;
 
         public int VirtualMachineID { get; private set; }
         public int TempSensorID { get; private set; }
         public string VirtualMachineName { get; private set; }
-        public int Temperature { get; private set; }
+        public decimal Temperature { get; private set; }
         public int MaxTemperature { get; private set; }
         public int WarningThreshold { get; private set; }
         public bool InWarning { get; private set; }
@@ -35,10 +35,10 @@ namespace SearchResultControl
         private SolidColorBrush Disable = Brushes.Gray;
 
         /// <summary>
-        /// temp, maxTemp and warnTemp are in tenths of a degree. temp may be BAD_SENSOR, which
-        /// shows the view as disabled.
+        /// temp is in degrees F, maxTemp and warnTemp in whole degrees F. temp may be BAD_SENSOR,
+        /// which shows the view as disabled. Left out, the thresholds are BAD_SENSOR (never reached).
         /// </summary>
-        public TemperatureView(int VMID, string name, int temp, int tempID, int maxTemp, int warnTemp)
+        public TemperatureView(int VMID, string name, decimal temp, int tempID, int maxTemp = BAD_SENSOR, int warnTemp = BAD_SENSOR)
         {
             InitializeComponent();
 
@@ -122,17 +122,17 @@ namespace SearchResultControl
             }
             else
             {
-                // Readings above 999 are capped at 99.9. Otherwise 725 is split into "72" and
+                // Readings above 99.9 are capped at 99.9. Otherwise 72.5 is split into "72" and
                 // ".5".
-                if (Temperature > 999)
+                if (Temperature > 99.9M)
                 {
                     tbTemperature.Text = "99";
                     tbDecimal.Text = ".9";
                 }
                 else
                 {
-                    tbTemperature.Text = (Temperature / 10).ToString();
-                    tbDecimal.Text = "." + Math.Abs(Temperature % 10).ToString();
+                    tbTemperature.Text = ((int)Temperature).ToString();
+                    tbDecimal.Text = "." + Math.Abs((int)(Temperature * 10) % 10).ToString();
                 }
             }
         }
@@ -140,7 +140,7 @@ namespace SearchResultControl
         /// <summary>
         /// The Set* value methods only store a value; call UpdateUI afterwards to redraw.
         /// </summary>
-        public void SetTemperature(int temp)
+        public void SetTemperature(decimal temp)
         {
             Temperature = temp;
         }
