@@ -2,7 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 using System.Threading;
 
-using FENLAFEN;
 using MTSCRANET;
 using NLog;
 using SeltaDor; 

@@ -17,6 +17,8 @@ namespace Talmemex.Devices.Readers.MagStripeReader
 
         ReaderSettings.ReaderMaskMode MaskMode { set; }
 
+        void ReconnectReader();
+
 
     }
 

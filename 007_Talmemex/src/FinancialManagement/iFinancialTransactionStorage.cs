@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Timers;
 using SeltaDor;
 using System.ServiceModel;
-using System.Configuration.Install;
 using FinancialManagement.ePortConnect;
 using System.Runtime.InteropServices;
 using Talmemex.Devices;
 using Talmemex.Devices.Readers.MagStripeReader;
-using Talmemex.Devices.Exceptions;
 using NLog;
 
 namespace FinancialManagement

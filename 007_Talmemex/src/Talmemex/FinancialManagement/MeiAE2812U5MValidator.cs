@@ -300,6 +300,13 @@ namespace Talmemex.FinancialManagement
                 DisableAll();
             }
         }
+        /// <summary>
+        /// After a cold start the device comes back as on connect: AutoStack reapplied, acceptance off.
+        /// </summary>
+        public void HandleColdStart()
+        {
+            Validator_OnConnected(validator, EventArgs.Empty);
+        }
         #endregion Start and Stop
 
         #region Property Methods

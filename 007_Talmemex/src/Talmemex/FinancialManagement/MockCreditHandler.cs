@@ -197,7 +197,7 @@ namespace Talmemex.FinancialManagement
             this.swipeTransactionID = this.genTransactionID();
 
             // Always approved, for AuthAmount plus AuthFee in cents, whatever card was read.
-            FinancialTransactionEventArgs swipeResultArgs = new FinancialTransactionEventArgs(this.swipeTransactionID, AuthAmount + AuthFee, FinancialResult.RES_APPROVED, null, TransactionType.Credit, MagstripeReader.CardType.CreditCard, true);
+            FinancialTransactionEventArgs swipeResultArgs = new FinancialTransactionEventArgs(this.swipeTransactionID, AuthAmount + AuthFee, FinancialResult.RES_APPROVED, null, TransactionType.Credit, MagstripeReader.CardType.CREDIT_DEBIT, true);
             onCardAuthorizationCompleteCompleted(swipeResultArgs);
 
         }
@@ -237,7 +237,7 @@ namespace Talmemex.FinancialManagement
             CardMaskedF6= data.MaskedTrack2Data.Substring(1, 6);
             // The last four characters of the masked data are taken as the last four digits.
             CardMaskedL4 = data.MaskedTrack2Data.Substring(data.MaskedTrack2Data.Length - 4, 4);
-            return new CardInfo(0,0, string.Empty, string.Empty, 0, string.Empty, MagstripeReader.CardType.CreditCard,CardMaskedF6, CardMaskedL4,  isOnline);
+            return new CardInfo(0,0, string.Empty, string.Empty, 0, string.Empty, MagstripeReader.CardType.CREDIT_DEBIT,CardMaskedF6, CardMaskedL4,  isOnline);
         }
         public void setLoyaltyCard(LoyaltyCard card)
         {
@@ -255,7 +255,7 @@ namespace Talmemex.FinancialManagement
         private void AddCredit(int Amount, bool firstTry)
         {            
             // Reuses the ID from the last swipe or cash refill; before any of those it is 0.
-            FinancialTransactionEventArgs swipeResultArgs = new FinancialTransactionEventArgs(this.swipeTransactionID, Amount, FinancialResult.RES_APPROVED, null, TransactionType.Credit, MagstripeReader.CardType.Unknown, true);
+            FinancialTransactionEventArgs swipeResultArgs = new FinancialTransactionEventArgs(this.swipeTransactionID, Amount, FinancialResult.RES_APPROVED, null, TransactionType.Credit, MagstripeReader.CardType.UNKNOWN, true);
 
             onRefillCompleted(swipeResultArgs);                
             
@@ -280,7 +280,7 @@ namespace Talmemex.FinancialManagement
             swipeTransactionID = genTransactionID();
             // The refill event is raised before the validator total is cleared, so handlers can
             // still read ValidatorAmount.
-            onRefillCompleted(new FinancialTransactionEventArgs(swipeTransactionID, cash, FinancialResult.RES_APPROVED, items, TransactionType.Cash, MagstripeReader.CardType.Unknown, true));
+            onRefillCompleted(new FinancialTransactionEventArgs(swipeTransactionID, cash, FinancialResult.RES_APPROVED, items, TransactionType.Cash, MagstripeReader.CardType.UNKNOWN, true));
             ConsumeValidatorCash();
             
 
@@ -455,7 +455,7 @@ namespace Talmemex.FinancialManagement
             int approvedAmount = items.SalesTotalCents;
             logger.Info("Finalize Payment invoked");
             // Reports RES_OK rather than RES_APPROVED and reuses the ID from the last swipe.
-            onSaleCompleted(new FinancialTransactionEventArgs(swipeTransactionID, approvedAmount, FinancialResult.RES_OK, items, TransactionType.Credit, MagstripeReader.CardType.CreditCard, true));
+            onSaleCompleted(new FinancialTransactionEventArgs(swipeTransactionID, approvedAmount, FinancialResult.RES_OK, items, TransactionType.Credit, MagstripeReader.CardType.CREDIT_DEBIT, true));
             return true;
         }
 

@@ -583,7 +583,7 @@ namespace Talmemex.FinancialManagement
             #region Spec Compliance Diagnostics
             if (c != null)
             {
-                if (c.Type == CardType.Bad || c.Type == CardType.Known || c.Type == CardType.Unknown)
+                if (c.Type == CardType.ERROR || c.Type == CardType.NA || c.Type == CardType.UNKNOWN)
                 {
                     logger.Warn(string.Format("Card swipe returned from processor as {0}", c.Type));
                 }
@@ -847,7 +847,7 @@ namespace Talmemex.FinancialManagement
                         else
                         {
                             logger.Warn(e, "Authorizing Loyalty Card - Kiosk was offline and transaction was moved to offline processing");
-                            onCardAuthorizationCompleteCompleted(new FinancialTransactionEventArgs(genTransactionID(), (AuthAmount + AuthFee), FinancialResult.RES_APPROVED, null, TransactionType.Credit, isLoyaltyCard ? CardType.Loyalty : CardType.Credit, false));
+                            onCardAuthorizationCompleteCompleted(new FinancialTransactionEventArgs(genTransactionID(), (AuthAmount + AuthFee), FinancialResult.RES_APPROVED, null, TransactionType.Credit, isLoyaltyCard ? CardType.Loyalty : CardType.CREDIT_DEBIT, false));
                         }
                     }
                     else
@@ -857,7 +857,7 @@ namespace Talmemex.FinancialManagement
                         else
                             logger.Warn(e, "Credit/Debit Card Authorization Failure - Kiosk was offline: credit cards are not eligible for offline processing");
                         cancelTransaction(request.tranId);
-                        onCardAuthorizationCompleteCompleted(new FinancialTransactionEventArgs(genTransactionID(), (AuthAmount + AuthFee), FinancialResult.RES_DECLINED, null, TransactionType.Credit, isLoyaltyCard ? CardType.Loyalty : CardType.Credit, false));
+                        onCardAuthorizationCompleteCompleted(new FinancialTransactionEventArgs(genTransactionID(), (AuthAmount + AuthFee), FinancialResult.RES_DECLINED, null, TransactionType.Credit, isLoyaltyCard ? CardType.Loyalty : CardType.CREDIT_DEBIT, false));
                     }
                     return false;
                 }
@@ -887,7 +887,7 @@ namespace Talmemex.FinancialManagement
                 if (response.@return.cardType == "MORE Prepaid")
                     to = CardType.Loyalty;
                 else
-                    to = CardType.Credit;
+                    to = CardType.CREDIT_DEBIT;
                 onCardAuthorizationCompleteCompleted(new FinancialTransactionEventArgs(swipeTransactionID, amount, (FinancialResult)(response.@return.returnCode), null, TransactionType.Credit, to, true));
                 return notApproved;
                 #endregion
@@ -1173,7 +1173,7 @@ namespace Talmemex.FinancialManagement
                     transactionResolved = true;
                     list.TransactionID = swipeTransactionID;
 
-                    onSaleCompleted(new FinancialTransactionEventArgs(swipeTransactionID, amount, (FinancialResult)result, list, TransactionType.Credit, CardType.None, true));
+                    onSaleCompleted(new FinancialTransactionEventArgs(swipeTransactionID, amount, (FinancialResult)result, list, TransactionType.Credit, CardType.NA, true));
                     return;
                 }
                 else if (response.@return.returnMessage.Contains(" than the previous one "))
@@ -1466,7 +1466,7 @@ namespace Talmemex.FinancialManagement
                 {
                     if (first6 != LOYALTY_PREFIX)
                     {
-                        return new CardInfo(0, 0, string.Empty, string.Empty, 0, string.Empty, CardType.Credit, first6, last4, _online);
+                        return new CardInfo(0, 0, string.Empty, string.Empty, 0, string.Empty, CardType.CREDIT_DEBIT, first6, last4, _online);
                     }
                 }
 
@@ -1524,7 +1524,7 @@ namespace Talmemex.FinancialManagement
                     {
                         onPaymentProcessingError(new PaymentProccessingErrorEventArgs(Talmemex.FinancialManagement.PaymentProcessingError.REMOTE_EXCEPTION));
                     }
-                    return new CardInfo(0L, 0L, string.Empty, string.Empty, 0L, "Invalid", first6 == LOYALTY_PREFIX ? CardType.Loyalty : CardType.Known, first6, last4, false);
+                    return new CardInfo(0L, 0L, string.Empty, string.Empty, 0L, "Invalid", first6 == LOYALTY_PREFIX ? CardType.Loyalty : CardType.NA, first6, last4, false);
                 }
 
                 consumerAttributes tmp = parseAttributes(response.@return.attributes);
@@ -1540,15 +1540,15 @@ namespace Talmemex.FinancialManagement
                         logger.Info(string.Format("Card swiped at {0} was a Loyalty card, Card Balance: {1}", DateTime.Now.ToString(), (response.@return.balanceAmount / 100.00).ToString("C2")));
                         break;
                     case "Unknown":
-                        ct1 = CardType.Unknown;
+                        ct1 = CardType.UNKNOWN;
                         logger.Info(string.Format("Card swiped at {0} was detected as UNKNOWN", DateTime.Now.ToString()));
                         break;
                     case "":
-                        ct1 = CardType.Bad;
+                        ct1 = CardType.ERROR;
                         logger.Info(string.Format("Card swiped at {0} was detected as ERROR - Password may be invalid.", DateTime.Now.ToString()));
                         break;
                     default:
-                        ct1 = CardType.Credit;
+                        ct1 = CardType.CREDIT_DEBIT;
                         logger.Info(string.Format("Card swiped at {0} was detected as a CREDIT/DEBIT", DateTime.Now.ToString()));
                         break;
                 }
@@ -1638,7 +1638,7 @@ namespace Talmemex.FinancialManagement
                             return;
                         }
                     }
-                    onRefillCompleted(new FinancialTransactionEventArgs(swipeTransactionID, Amount, (FinancialResult)response.@return.returnCode, null, TransactionType.Credit, CardType.None, true));
+                    onRefillCompleted(new FinancialTransactionEventArgs(swipeTransactionID, Amount, (FinancialResult)response.@return.returnCode, null, TransactionType.Credit, CardType.NA, true));
                 }
                 catch (Exception e)
                 {
@@ -1849,18 +1849,18 @@ namespace Talmemex.FinancialManagement
                                 // built. That throw is not a communication error, so execution
                                 // falls past this block, and the shared path below throws on
                                 // credreq, ending in RES_INVALID_CARD.
-                                onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, FinancialResult.RES_OK, items, TransactionType.Cash, CardType.None, true));
+                                onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, FinancialResult.RES_OK, items, TransactionType.Cash, CardType.NA, true));
                                 ConsumeValidatorCash();
                                 return FinancialResult.RES_APPROVED;
                             }
-                            onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, FinancialResult.RES_FAILED, items, TransactionType.Cash, CardType.None, true));
+                            onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, FinancialResult.RES_FAILED, items, TransactionType.Cash, CardType.NA, true));
                             logger.Error(e, "Error Processing Add Credit Cash");
                             return FinancialResult.RES_FAILED;
                         }
                     }
                     //Update the items sale time
                     items.SaleTime = DateTime.Now;
-                    onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, (FinancialResult)response.@return.returnCode, items, TransactionType.Cash, CardType.None, true));
+                    onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, (FinancialResult)response.@return.returnCode, items, TransactionType.Cash, CardType.NA, true));
                     ConsumeValidatorCash();
                     logger.Debug("Finishing call to Add Credit Cash, Result: {0}({1}) : {2}", response.@return.returnCode, ((FinancialResult)response.@return.returnCode).ToString(), response.@return.returnMessage);
                     return (FinancialResult)response.@return.returnCode;
@@ -1962,13 +1962,13 @@ namespace Talmemex.FinancialManagement
                                 HasPendingOfflineTransactions = true;
                                 //Update the items sale time
                                 items.SaleTime = DateTime.Now;
-                                onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, FinancialResult.RES_OK, items, TransactionType.Cash, CardType.None, true));
+                                onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, FinancialResult.RES_OK, items, TransactionType.Cash, CardType.NA, true));
                                 ConsumeValidatorCash();
                                 return FinancialResult.RES_APPROVED;
                             }
                             else
                             {
-                                onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, FinancialResult.RES_FAILED, items, TransactionType.Cash, CardType.None, true));
+                                onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, FinancialResult.RES_FAILED, items, TransactionType.Cash, CardType.NA, true));
                                 logger.Error(e, "Error Processing Add Credit Cash");
                                 return FinancialResult.RES_FAILED;
                             }
@@ -1976,7 +1976,7 @@ namespace Talmemex.FinancialManagement
                     }
                     //Update the items sale time
                     items.SaleTime = DateTime.Now;
-                    onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, (FinancialResult)response.@return.returnCode, items, TransactionType.Cash, CardType.None, true));
+                    onRefillCompleted(new FinancialTransactionEventArgs(credreq.tranId, (int)credreq.amount, (FinancialResult)response.@return.returnCode, items, TransactionType.Cash, CardType.NA, true));
                     ConsumeValidatorCash();
                     logger.Debug("Finishing call to Add Credit Cash, Result: {0}({1}) : {2}", response.@return.returnCode, ((FinancialResult)response.@return.returnCode).ToString(), response.@return.returnMessage);
                     return (FinancialResult)response.@return.returnCode;
@@ -2327,7 +2327,7 @@ namespace Talmemex.FinancialManagement
                     res = FinancialResult.RES_DECLINED;
                     #endregion
                 }
-                onSaleCompleted(new FinancialTransactionEventArgs(swipeTransactionID, amount, res, items, TransactionType.Credit, CardType.None, false));
+                onSaleCompleted(new FinancialTransactionEventArgs(swipeTransactionID, amount, res, items, TransactionType.Credit, CardType.NA, false));
             }
             return true;
         }

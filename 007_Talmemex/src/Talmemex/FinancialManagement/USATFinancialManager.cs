@@ -3,11 +3,9 @@ using System.Linq;
 using System.Timers;
 using SeltaDor;
 using System.ServiceModel;
-using System.Configuration.Install;
 using FinancialManagement.ePortConnect;
 using Talmemex.Devices;
 using Talmemex.Devices.Readers.MagStripeReader;
-using Talmemex.Devices.Exceptions;
 using NLog;
 
 namespace Talmemex.FinancialManagement
