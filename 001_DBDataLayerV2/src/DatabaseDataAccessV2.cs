@@ -212,6 +212,26 @@ namespace DBDataLayerV2
             return hardwareInfo;
         }
 
+        public HardwareInfo GetHardwareInfo(string hardwareType)
+        {
+            try
+            {
+                using (EvtaVanDBContextV2 db = new EvtaVanDBContextV2())
+                {
+                    var rec = db.tblHardwareInfo.Where(x => x.Hardware.HardwareType == hardwareType).FirstOrDefault();
+                    if (rec != null)
+                    {
+                        return GetHardwareInfo(rec.RecordID);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "An unhandled exception has occurred");
+            }
+            return null;
+        }
+
         #endregion
 
         #region Service Credentials
@@ -472,6 +492,22 @@ namespace DBDataLayerV2
                         db.tblDelayedSales.Add(record);
                         db.SaveChanges();
                     }
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "An unhandled exception has occurred");
+            }
+        }
+
+        public void AddOfflineSale(long transactionID, int amount, string maskedData)
+        {
+            try
+            {
+                using (EvtaVanDBContextV2 db = new EvtaVanDBContextV2())
+                {
+                    db.tblDelayedSales.Add(new tblDelayedSales_DelayedSales() { RECORD_ID = Guid.NewGuid(), isPending = true, Timestamp = DateTime.Now, TransactionID = transactionID, Amount = amount, MaskedData = maskedData });
+                    db.SaveChanges();
                 }
             }
             catch (Exception ex)

@@ -397,6 +397,7 @@ namespace KioskConfigurationUtility
                 Access.AddOptionData("CloseOnHome", "False", 102);
                 // Temperature Sensor Defaults
                 Access.AddOptionData("TempSensorOffset1", "100", 103);
+                Access.AddOptionData("DeviceID", txtKioskID.Text, (int)DBLayerV2Utilities.OptionTableIDs.OptionID.DeviceID);
 
                 this.btnSave.Content = "Save and Exit";
                 this.btnSave.IsEnabled = true;

@@ -254,15 +254,15 @@ namespace DBLayerV2Utilities.Utilities
 
         public int getCashSalesValue(string machID, DateTime since)
         {
-            return db.getSalesValueByType(machID, DatabaseDataAccessV2.ESalesType.CASH_SALE, since);
+            return db.getSalesValueByType(machID, DatabaseDataAccessV2.ESalesType.Cash, since);
         }
         public int getCashSalesValue(DateTime since)
         {
-            return db.getSalesValueByType(DatabaseDataAccessV2.ESalesType.CASH_SALE, since);
+            return db.getSalesValueByType(DatabaseDataAccessV2.ESalesType.Cash, since);
         }
         public int getTotalSalesValue(string machID, DateTime since)
         {
-            return db.getSalesValueByType(machID, DatabaseDataAccessV2.ESalesType.TOTAL_SALE, since);
+            return db.getSalesValueByType(machID, DatabaseDataAccessV2.ESalesType.Total, since);
         }
 
         /// <summary>
@@ -273,18 +273,18 @@ namespace DBLayerV2Utilities.Utilities
         {
             if(cashlessID == 'B')
                 return 0;
-            return db.getSalesValueByType(machID, DatabaseDataAccessV2.ESalesType.CASHLESS_SALE, since);
+            return db.getSalesValueByType(machID, DatabaseDataAccessV2.ESalesType.Cashless, since);
         }
 
         public int getCashSales(string machID, DateTime since)
         {
-            return db.getSalesByType(machID, DatabaseDataAccessV2.ESalesType.CASH_SALE, since);
+            return db.getSalesByType(machID, DatabaseDataAccessV2.ESalesType.Cash, since);
         }
         public int getCashlessSales(string machID, DateTime since, char cashlessID)
         {
             if (cashlessID == 'B')
                 return 0;
-            return db.getSalesByType(machID, DatabaseDataAccessV2.ESalesType.CASHLESS_SALE, since);
+            return db.getSalesByType(machID, DatabaseDataAccessV2.ESalesType.Cashless, since);
         }
 
         public int getSales(string selection, string machID, DateTime since)
@@ -487,6 +487,11 @@ namespace DBLayerV2Utilities.Utilities
             db.AddOfflineTokenAuth(amount, token, cardID, type, maskedData);
         }
 
+        public void StoreOfflineSale(long transactionID, int amount, string maskedData)
+        {
+            db.AddOfflineSale(transactionID, amount, maskedData);
+        }
+
         public void StoreOfflineCancellation(long transactionID, TransactionType type)
         {
             db.AddOfflineCancellation(transactionID, type.ToString());
@@ -549,6 +554,23 @@ namespace DBLayerV2Utilities.Utilities
             return auths;
         }
 
+        public List<FinancialManagement.PendingSale> GetPendingSales()
+        {
+            List<FinancialManagement.PendingSale> sales = new List<FinancialManagement.PendingSale>();
+            foreach(DBDataLayerV2.PendingCancellation sale in db.GetPendingCancellations())
+            {
+                sales.Add(new FinancialManagement.PendingSale()
+                {
+                    TransactionID = sale.TransactionID,
+                    Amount = sale.Amount,
+                    isPending = sale.isPending,
+                    Timestamp = sale.Timestamp,
+                    MaskedData = sale.MaskedData
+                });
+            }
+            return sales;
+        }
+
         public void DeleteOldPendingAuths(DateTime since)
         {
             db.DeleteOldPendingAuths(since);
@@ -560,6 +582,11 @@ namespace DBLayerV2Utilities.Utilities
         }
 
         public void CompleteOfflineCancellation(long transactionID)
+        {
+            db.CompleteOfflineCancellation(transactionID);
+        }
+
+        public void CompleteOfflineSale(long transactionID)
         {
             db.CompleteOfflineCancellation(transactionID);
         }
