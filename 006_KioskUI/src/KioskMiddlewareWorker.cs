@@ -15,6 +15,9 @@ using System.Data.Entity.Core.Objects;
 
 namespace KioskUI
 {
+    // Names the middleware's Kiosk type even where a namespace Kiosk is in scope (the test project's).
+    using Kiosk = KioskMiddleware.Database.Kiosk;
+
     public partial class KioskMiddlewareWorker
     {
         private static CancellationTokenSource cts = new CancellationTokenSource();
@@ -356,10 +359,10 @@ namespace KioskUI
                                 if (product != null)
                                 {
                                     productName = product.Name;
-                                    price = product.Price;
-                                    productFee = product.Fee;
-                                    tax = product.Tax;
-                                    taxRate = product.TaxRate;
+                                    price = (decimal)product.Price;
+                                    productFee = (decimal)product.Fee;
+                                    tax = (decimal)product.Tax;
+                                    taxRate = (decimal)product.TaxRate;
 
                                     if (product.Barcodes.Any())
                                     {

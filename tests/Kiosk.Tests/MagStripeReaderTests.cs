@@ -13,6 +13,7 @@ namespace Kiosk.Tests
     /// The card reader through MagTekMagnePrintScanner on a socat pseudo-terminal named by
     /// MTSCRA_PORT; the test plays the reader's side of the line.
     /// </summary>
+    [Collection(TestDatabase.Collection)]
     public class MagStripeReaderTests : IDisposable
     {
         private const string Swipe = ";4111111111111111=25121010000000000000?";
