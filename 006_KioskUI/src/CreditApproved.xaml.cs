@@ -48,7 +48,7 @@ namespace KioskUI
             // Modes other than these two leave tbInstructions unchanged.
             switch (mode)
             {
-                case PaymentMode.CARD_ONLY:
+                case PaymentMode.CARDS_ONLY:
                     tbInstructions.Text = string.Format("Your card has been{0}authorized for this amount", Environment.NewLine);
                     break;
                 case PaymentMode.CARD_AND_CASH:

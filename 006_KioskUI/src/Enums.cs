@@ -32,6 +32,10 @@ namespace KioskUI
         LOYALTY_REQUEST,
         SETUP,
         LOYALTY_SIGNUP,
+        FREE,
+        // The home screen is the kiosk's startup and idle screen.
+        STARTUP = HOME,
+        IDLE = HOME,
     }
 
     public enum FingerprintMode

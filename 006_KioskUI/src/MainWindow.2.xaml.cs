@@ -16,7 +16,6 @@ using Application = System.Windows.Application;
 
 using SeltaDor;
 
-using Talmemex.DEX;
 
 namespace KioskUI
 {
@@ -303,7 +302,7 @@ namespace KioskUI
             NetworkMonitor.AddSubscriber(creditHandler);
 
             //initialize operational mode
-            creditHandler.Mode = Talmemex.FinancialManagement.OperationMode.LIVE_AUTHORIZATION;
+            creditHandler.Mode = Talmemex.FinancialManagement.OperationMode.AUTHORIZE;
 
 
             ((SeltaDor.iOfflineOperation)creditHandler).NetworkFailure += CreditHandler_NetworkFailure;

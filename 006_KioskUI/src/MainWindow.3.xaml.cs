@@ -1,5 +1,4 @@
 using KioskMiddleware.Webservice.Client;
-using KioskMiddleware.Webservice.Client.Types;
 using SearchResultControl;
 using System;
 using System.Collections.Generic;
@@ -16,12 +15,10 @@ using System.Windows.Input;
 using Talmemex.FinancialManagement;
 using Talmemex.Devices.Readers;
 using SeltaDor;
-using VEDEX.Types;
 using WpfKb;
 using System.ComponentModel;
 using VEDEXEngine;
 using System.Threading;
-using VEDataCollection;
 
 namespace KioskUI
 {
@@ -105,7 +102,7 @@ namespace KioskUI
             // showing are only logged. Timer reset still happens.
             if (CurrentDisplayMode != DisplayMode.RECEIPT && CurrentDisplayMode != DisplayMode.SETUP && CurrentDisplayMode != DisplayMode.EMAIL_RECEIPT)
             {
-                if (creditHandler.Mode == OperationMode.Purchase)
+                if (creditHandler.Mode == OperationMode.AUTHORIZE)
                 {
                     // With no fee configured, KioskFeeApplied is true, so the fee-inclusive total
                     // is shown. It is equal to GrandTotal only if GrandTotalWithKioskFee adds
@@ -115,10 +112,10 @@ namespace KioskUI
                         switch (FeeMode)
                         {
                             case KioskFeeMode.CREDIT:
-                                KioskFeeApplied = e.CardType == MagStripeReader.CardType.Credit;
+                                KioskFeeApplied = e.CardType == Talmemex.Devices.Readers.MagStripeReader.CardType.CREDIT_DEBIT;
                                 break;
                             case KioskFeeMode.LOYALTY:
-                                KioskFeeApplied = e.CardType == MagStripeReader.CardType.Loyalty;
+                                KioskFeeApplied = e.CardType == Talmemex.Devices.Readers.MagStripeReader.CardType.Loyalty;
                                 break;
                             case KioskFeeMode.BOTH:
                                 KioskFeeApplied = true;
@@ -131,7 +128,7 @@ namespace KioskUI
                     }
 
                     //Credit || Loyalty = transaction success
-                    if (e.ReturnCode == FinancialResult.Success)
+                    if (e.ReturnCode == FinancialResult.RES_APPROVED)
                     {
                         //Show credit card approved or loyalty card balance screen
                         if (ShowCreditConfirmation)
@@ -139,7 +136,7 @@ namespace KioskUI
                             LastTransactionID = e.TransactionID;
                             showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.CREDIT_APPROVED, PaymentMode.CARDS_ONLY, KioskFeeApplied ? GrandTotalWithKioskFee : GrandTotal));
                             logger.Info("Credit Card Authorized, CreditHandler_CardAuthorizationComplete");
-                            if (e.CardType == MagStripeReader.CardType.Loyalty)
+                            if (e.CardType == Talmemex.Devices.Readers.MagStripeReader.CardType.Loyalty)
                             {
                                 logger.Info("Card Name: {0} Card Balance: {1:C}", LoyaltyCardName, LoyaltyCardBalance);
                             }
@@ -154,7 +151,7 @@ namespace KioskUI
                     //Credit || Loyalty= transaction declined
                     else
                     {
-                        if (e.CardType == MagStripeReader.CardType.Credit)
+                        if (e.CardType == Talmemex.Devices.Readers.MagStripeReader.CardType.CREDIT_DEBIT)
                         {
                             logger.Info("Credit Card Declined");
                             if (KioskOnline)
@@ -203,7 +200,7 @@ namespace KioskUI
                             showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.CREDIT_DECLINED));
                         }
                         //Loyalty
-                        else if (e.CardType == MagStripeReader.CardType.Loyalty)
+                        else if (e.CardType == Talmemex.Devices.Readers.MagStripeReader.CardType.Loyalty)
                         {
                             string purchase = "";
                             string card = "";
@@ -215,7 +212,7 @@ namespace KioskUI
                             max = CurrencyUtilities.FormatAmount(MaxOfflinePurchase / 100);
 
                             //Offline max reached
-                            if (e.ReturnCode == FinancialResult.OfflineMaxReached)
+                            if (e.ReturnCode == FinancialResult.RES_DECLINED_OVER_MAX_ONLINE)
                             {
                                 logger.Info("Loyalty Card over max offline limit - Purchase amount: {0:C}, Max Offline Limit: {1:C}", purchase, max);
                                 string response = GetMessage("LoyaltyOfflinePurchaseMaxReachedMessage");
@@ -233,7 +230,7 @@ namespace KioskUI
                                 });
                             }
                             //Ixonos auth result failure
-                            else if (e.ReturnCode == FinancialResult.NotApproved)
+                            else if (e.ReturnCode == FinancialResult.RES_FAILED)
                             {
                                 logger.Error("Loyalty card authorization returned result 'RES_FAILED', card reader password may need to be updated.");
                                 string response = GetMessage("OfflineTransactionsDisabledMessage");
@@ -284,11 +281,11 @@ namespace KioskUI
                     }
 
                 }
-                else if (creditHandler.Mode == OperationMode.Refill)
+                else if (creditHandler.Mode == OperationMode.REPLENISH)
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        if (e.ReturnCode == FinancialResult.Success)
+                        if (e.ReturnCode == FinancialResult.RES_APPROVED)
                         {
                             showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.LOYALTY_FUNDS));
                             logger.Info("Credit Card Authorized (REPLENISH)");
@@ -338,9 +335,9 @@ namespace KioskUI
             // flag. None of the replenish or purchase handling below runs for it.
             if (!TokenBalanceRequested)
             {
-                if (creditHandler.Mode == OperationMode.Replenish || creditHandler.Mode == OperationMode.Refill)
+                if (creditHandler.Mode == OperationMode.INFO || creditHandler.Mode == OperationMode.REPLENISH)
                 {
-                    if (e.Info.Type == MagStripeReader.CardType.Loyalty)
+                    if (e.Info.Type == Talmemex.Devices.Readers.MagStripeReader.CardType.Loyalty)
                     {
                         if (KioskOnline == false && OfflineTransactionsAllowed == false)
                         {
@@ -378,7 +375,7 @@ namespace KioskUI
 
                                 // Mode, card and validator must all be set before the cash screen
                                 // appears, so that bills inserted next are credited to this card.
-                                creditHandler.Mode = OperationMode.Refill;
+                                creditHandler.Mode = OperationMode.REPLENISH;
                                 creditHandler.setLoyaltyCard(new LoyaltyCard(CurrentConsumerID, CurrentCardID));
                                 creditHandler.EnableValidator();
                                 showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.CARD_SWIPE_ANIMATION, CardSwipeDetectionType.CASH));
@@ -386,7 +383,7 @@ namespace KioskUI
                             }
                             else if (ProcessMoreCard)
                             {
-                                creditHandler.Mode = OperationMode.Refill;
+                                creditHandler.Mode = OperationMode.REPLENISH;
                                 CurrentLoyaltyAmount = CurrencyUtilities.CentsToDollars((int)balance);
                                 CurrentConsumerID = e.Info.ConsumerID;
                                 CurrentCardID = e.Info.CardID;
@@ -408,7 +405,7 @@ namespace KioskUI
                 }
                 else
                 {
-                    if (e.Info.Type == MagStripeReader.CardType.Loyalty)
+                    if (e.Info.Type == Talmemex.Devices.Readers.MagStripeReader.CardType.Loyalty)
                     {
                         LoyaltyEmail = e.Info.Email;
 
@@ -423,11 +420,11 @@ namespace KioskUI
                     }
                     else
                     {
-                        if (e.Info.Type == MagStripeReader.CardType.Credit)
+                        if (e.Info.Type == Talmemex.Devices.Readers.MagStripeReader.CardType.CREDIT_DEBIT)
                         {
                             logger.Info("Credit Card scanned while out of purchase cycle.");
                         }
-                        else if (e.Info.Type == MagStripeReader.CardType.Loyalty)
+                        else if (e.Info.Type == Talmemex.Devices.Readers.MagStripeReader.CardType.Loyalty)
                         {
                             logger.Info("Loyalty Card scanned while out of purchase cycle.");
                         }
@@ -475,16 +472,16 @@ namespace KioskUI
         {
             ResetGlobalTimer();
 
-            if (e.Type == MagStripeReader.CardType.Credit)
+            if (e.Type == Talmemex.Devices.Readers.MagStripeReader.CardType.CREDIT_DEBIT)
             {
                 logger.Info("Credit Card Scanned");
             }
-            else if (e.Type == MagStripeReader.CardType.Loyalty)
+            else if (e.Type == Talmemex.Devices.Readers.MagStripeReader.CardType.Loyalty)
             {
                 logger.Info("Loyalty Card Scanned");
             }
 
-            if (creditHandler.Mode == OperationMode.Purchase || creditHandler.Mode == OperationMode.Refill)
+            if (creditHandler.Mode == OperationMode.AUTHORIZE || creditHandler.Mode == OperationMode.REPLENISH)
             {
                 if (paymentProcessingWindow != null)
                 {
@@ -502,7 +499,7 @@ namespace KioskUI
         private void CreditHandler_PaymentNetworkRequestStarted(object sender, EventArgs e)
         {
             ResetGlobalTimer();
-            if (creditHandler.Mode == OperationMode.Purchase)
+            if (creditHandler.Mode == OperationMode.AUTHORIZE)
             {
                 if (CurrentDisplayMode == DisplayMode.CHECKOUT || CurrentDisplayMode == DisplayMode.SEARCH)
                 {
@@ -534,20 +531,20 @@ namespace KioskUI
 
             switch (e.ErrorType)
             {
-                case PaymentProcessingError.BADCARD:
+                case PaymentProcessingError.BAD_CARD_DATA:
                     ProcessingPayment = false;
                     logger.Error("Bad Card Data, Credithandler Payment Processing Error");
                     break;
-                case PaymentProcessingError.COMM_FAILURE:
+                case PaymentProcessingError.NETWORK_FAILURE:
                     ProcessingPayment = false;
                     logger.Error("Network Communication Failure, Credit Handler Payment Processing Error");
-                    if (creditHandler.Mode == OperationMode.Purchase)
+                    if (creditHandler.Mode == OperationMode.AUTHORIZE)
                     {
                         ShowMessage("We applogize, the process is taking longer than expected, please wait . . .");
                     }
                     SetKioskOffline();
                     break;
-                case PaymentProcessingError.REMOTE_FAULT:
+                case PaymentProcessingError.REMOTE_EXCEPTION:
                     ProcessingPayment = false;
                     logger.Error("Remote Server Exception, Credit Handler Payment Processing Error");
                     break;
@@ -556,19 +553,19 @@ namespace KioskUI
 
         private void CreditHandler_RefillCompleted(object sender, FinancialTransactionEventArgs e)
         {
-            if (creditHandler.Mode == OperationMode.Refill)
+            if (creditHandler.Mode == OperationMode.REPLENISH)
             {
                 // SuccessfulAfterOfflineMax counts as a completed refill. A sale row is written
                 // only for credit-card refills, while the mode is reset for every type.
-                if (e.ReturnCode == FinancialResult.Success || e.ReturnCode == FinancialResult.SuccessfulAfterOfflineMax)
+                if (e.ReturnCode == FinancialResult.RES_APPROVED || e.ReturnCode == FinancialResult.RES_OK)
                 {
-                    if (e.Type == TransactionType.CreditCard)
+                    if (e.Type == TransactionType.Credit)
                     {
-                        dataLayerAccess.AddSaleData(e.TransactionID, e.Amount, e.PurchasedItems, DBDataLayerV2.DatabaseDataAccessV2.ESalesType.LoyaltyCardRefill);
+                        dataLayerAccess.AddSaleData(e.TransactionID, e.Amount, e.PurchasedItems, DBDataLayerV2.DatabaseDataAccessV2.ESalesType.Cashless);
                     }
                     // Resetting the mode stops a later refill event from repeating this handling
                     // for the same card.
-                    creditHandler.Mode = OperationMode.Uninitializaed;
+                    creditHandler.Mode = OperationMode.IDLE;
                     showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.LOYALTY_FUNDS));
                     logger.Info("Name: {0} Card Refill Complete", LoyaltyCardName);
                     PlaySound(new SoundPlayArgs(Sound.THANK_YOU));
@@ -578,7 +575,7 @@ namespace KioskUI
                     Application.Current.Dispatcher.Invoke(() =>
                     {
                         creditDeclinedWindow.ShowAddFunds(false);
-                        creditHandler.Mode = OperationMode.Uninitializaed;
+                        creditHandler.Mode = OperationMode.IDLE;
                         showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.CREDIT_DECLINED));
                         logger.Warn("Name: {0} Card Refill Rejected", LoyaltyCardName);
                     });
@@ -593,7 +590,7 @@ namespace KioskUI
             {
                 // The top-up runs only for a credit replenish with a selected amount above zero.
                 // Otherwise the event is ignored, apart from the timer reset.
-                if (e.Type == ReplenishType.Credit && LabelLoyaltySelected > 0)
+                if (e.Type == ReplenishType.CREDIT && LabelLoyaltySelected > 0)
                 {
                     if (ShowRefillConfirmation)
                     {
@@ -626,7 +623,7 @@ namespace KioskUI
             }
             else
             {
-                if (e.Type == ReplenishType.Credit)
+                if (e.Type == ReplenishType.CREDIT)
                 {
                     ShowMessage("Unable to process credit cards during cash refill");
                     logger.Warn("Credit Card Detected during Cash Refill");
@@ -639,7 +636,7 @@ namespace KioskUI
         {
             // The fee is stored in dollars: KioskFee + KioskFeeTax is 150 + 12 cents, which is
             // recorded as 1.62. The value is 0 when no fee applied.
-            dataLayerAccess.AddSaleData(e.TransactionID, e.PurchasedItems.SalesTotalCents, e.PurchasedItems, DBDataLayerV2.DatabaseDataAccessV2.ESalesType.Sale, KioskFeeApplied ? (decimal)(KioskFee + KioskFeeTax) / 100 : 0);
+            dataLayerAccess.AddSaleData(e.TransactionID, e.PurchasedItems.SalesTotalCents, e.PurchasedItems, DBDataLayerV2.DatabaseDataAccessV2.ESalesType.Cashless, KioskFeeApplied ? (decimal)(KioskFee + KioskFeeTax) / 100 : 0);
             logger.Info("Sale Completed");
 
             ResetGlobalTimer();
@@ -723,7 +720,7 @@ namespace KioskUI
 
         private void PaymentSelectWindow_CreditCardSelected(object sender, EventArgs e)
         {
-            if (creditHandler.Mode == OperationMode.Refill)
+            if (creditHandler.Mode == OperationMode.REPLENISH)
             {
                 showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.LOYALTY_REFILL));
                 logger.Info("Credit Card Payment Selected Credit Mode INFO");
@@ -735,7 +732,7 @@ namespace KioskUI
                 creditHandler.AuthAmount = CurrencyUtilities.DollarsToCents(GrandTotal);
                 creditHandler.AuthFee = KioskFeeApplied ? KioskFee + KioskFeeTax : 0;
 
-                creditHandler.Mode = OperationMode.Purchase;
+                creditHandler.Mode = OperationMode.AUTHORIZE;
 
                 showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.CARD_SWIPE_ANIMATION, CardSwipeDetectionType.CREDIT));
                 logger.Info("Credit Card Payment Selected");
@@ -756,7 +753,7 @@ namespace KioskUI
         {
             // Only refills prime the validator here. A purchase paid in cash just shows the cash
             // screen.
-            if (creditHandler.Mode == OperationMode.Refill)
+            if (creditHandler.Mode == OperationMode.REPLENISH)
             {
                 creditHandler.setLoyaltyCard(new LoyaltyCard(CurrentConsumerID, CurrentCardID));
                 creditHandler.EnableValidator();

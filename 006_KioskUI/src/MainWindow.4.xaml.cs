@@ -14,14 +14,11 @@ using NLog;
 using NLog.Config;
 using NLog.Targets;
 using VEDEXEngine;
-using VEDEXEngine.Events;
 using SeltaDor;
 using SearchResultControl;
 using Talmemex.FinancialManagement;
-using DBLayerV2Library;
 using DBLayerV2Utilities;
 using KioskUI.Types;
-using KioskUI.Utilities;
 
 namespace KioskUI
 {
@@ -30,207 +27,6 @@ namespace KioskUI
 	/// </summary>
 	public partial class MainWindow : Window
 	{
-		#region Popup Window Objects
-
-		/// <summary>
-		/// The Card Swipe Animation window object.
-		/// </summary>
-		public CardSwipeAnimation cardSwipeAnimationWindow;
-
-		/// <summary>
-		/// The Cash Payment Warning window object.
-		/// </summary>
-		public CashPaymentWarning cashPaymentWarningWindow;
-
-		/// <summary>
-		/// The Cash Continue window object.
-		/// </summary>
-		public CashContinue cashContinueWindow;
-
-		/// <summary>
-		/// The Cash Ready window object.
-		/// </summary>
-		public CashReady cashReadyWindow;
-
-		/// <summary>
-		/// The Configure Kiosk window object.
-		/// </summary>
-		public ConfigureKiosk configureKioskWindow;
-
-		/// <summary>
-		/// The Credit Approved window object.
-		/// </summary>
-		public CreditApproved creditApprovedWindow;
-
-		/// <summary>
-		/// The Credit Declined window object.
-		/// </summary>
-		public CreditDeclined creditDeclinedWindow;
-
-		/// <summary>
-		/// The Debugger View window object.
-		/// </summary>
-		public DebuggerView debuggerViewWindow;
-
-		/// <summary>
-		/// The DEX Virtual Machines window object.
-		/// </summary>
-		public DexVirtualMachines dexVMsWindow;
-
-		/// <summary>
-		/// The Email Receipt window object.
-		/// </summary>
-		public EmailReceipt emailReceiptWindow;
-
-		/// <summary>
-		/// The Generic Popup window object.
-		/// </summary>
-		public GenericPopup genericPopupWindow;
-
-		/// <summary>
-		/// The Keyboard Popup window object.
-		/// </summary>
-		public KeyboardPopup keyboardPopupWindow;
-
-		/// <summary>
-		/// The Keypad Popup window object.
-		/// </summary>
-		public KeypadPopup keypadPopupWindow;
-
-		/// <summary>
-		/// The Loyalty Card Carrier window object.
-		/// </summary>
-		public LoyaltyCardCarrier LoyaltyCardCarrierWindow;
-
-		/// <summary>
-		/// The Loyalty Card Communication Select window object.
-		/// </summary>
-		public LoyaltyCardCommSelect LoyaltyCardCommSelectWindow;
-
-		/// <summary>
-		/// The Loyalty Card Completed window object.
-		/// </summary>
-		public LoyaltyCardCompleted LoyaltyCardCompletedWindow;
-
-		/// <summary>
-		/// The Loyalty Card Confirmation window object.
-		/// </summary>
-		public LoyaltyCardConfirmation LoyaltyCardConfirmationWindow;
-
-		/// <summary>
-		/// The Loyalty Card Director window object.
-		/// </summary>
-		public LoyaltyCardDirector LoyaltyCardDirectorWindow;
-
-		/// <summary>
-		/// The Loyalty Declined window object.
-		/// </summary>
-		public LoyaltyDeclined loyaltyDeclinedWindow;
-
-		/// <summary>
-		/// The Loyalty Funds Added window object.
-		/// </summary>
-		public LoyaltyFundsAdded loyaltyFundsAddedWindow;
-
-		/// <summary>
-		/// The Loyalty Info window object.
-		/// </summary>
-		public LoyaltyInfo loyaltyInfoWindow;
-
-		/// <summary>
-		/// The Loyalty Payment window object.
-		/// </summary>
-		public LoyaltyPayment loyaltyPaymentWindow;
-
-		/// <summary>
-		/// The Loyalty Request window object.
-		/// </summary>
-		public LoyaltyRequest loyaltyRequestWindow;
-
-		/// <summary>
-		/// The Loyalty Window window object.
-		/// </summary>
-		public LoyaltyWindow loyaltyRefillWindow;
-
-		/// <summary>
-		/// The Manage Planograms window object.
-		/// </summary>
-		public ManagePlanograms managePlanogramsWindow;
-
-		/// <summary>
-		/// The Operator Dashboard window object.
-		/// </summary>
-		public OperatorDashboard operatorDashboardWindow;
-
-		/// <summary>
-		/// The Payment Processing window object.
-		/// </summary>
-		public PaymentProcessing paymentProcessingWindow;
-
-		/// <summary>
-		/// The Payment Select window object.
-		/// </summary>
-		public PaymentSelect paymentSelectWindow;
-
-		/// <summary>
-		/// The Receipt View window object.
-		/// </summary>
-		public ReceiptView receiptViewWindow;
-
-		/// <summary>
-		/// The Restart Kiosk window object.
-		/// </summary>
-		public RestartKiosk restartKioskWindow;
-
-		/// <summary>
-		/// The Search window object.
-		/// </summary>
-		public SearchWindow searchWindow;
-
-		/// <summary>
-		/// The Shopping Cart window object.
-		/// </summary>
-		public ShoppingCart shoppingCartWindow;
-
-		/// <summary>
-		/// The Temperature Alerts window object.
-		/// </summary>
-		public TemperatureAlerts temperatureAlertsWindow;
-
-		/// <summary>
-		/// The Transaction Canceled window object.
-		/// </summary>
-		public TransactionCanceled transactionCanceledWindow;
-
-		/// <summary>
-		/// The Update Running window object.
-		/// </summary>
-		public UpdateRunning updateRunningWindow;
-		#endregion
-
-		public iFinancialManager creditHandler;
-		private bool HomePageInView = false;
-		private bool ConfigPagesInView = false;
-		private bool ProcessingPayment = false;
-		private bool ProcessMoreCard = false;
-		private DispatcherTimer hideTimer;
-		private List<Window> hideList;
-		public long CurrentConsumerID { get; set; }
-		public long CurrentCardID { get; set; }
-		public int LabelInsertedCashAmount { get; set; } = 0;
-		public bool CashRefillMode { get; set; } = false;
-		public bool EscrowMode { get; set; } = false;
-		private bool buttonsEnabled = false;
-		public int KioskFee { get; set; }
-		public int KioskFeeTax { get; set; }
-		public bool KioskFeeApplied { get; set; }
-		public string LoyaltyCardName { get; set; }
-		public string LoyaltyEmail { get; set; }
-		public string LoyaltyCardEmail { get; set; }
-		public string LoyaltyCardCell { get; set; }
-		public CellPhoneCarrier LoyaltyCardCarrier { get; set; }
-        private DexEngine<KioskProduct, KioskPlanogramProduct> dext;
-		private static Logger logger;
 
 		/// <summary>
 		/// Callback thread function for handling window goto events.
@@ -341,7 +137,7 @@ namespace KioskUI
 					// The kiosk fee and its tax are added only when KioskFeeApplied is set.
 					// Otherwise the fee sent to the handler is 0.
 					creditHandler.AuthFee = KioskFeeApplied ? KioskFee + KioskFeeTax : 0;
-					creditHandler.Mode = OperationMode.FULL_CREDIT_AUTHORIZATION;
+					creditHandler.Mode = OperationMode.AUTHORIZE;
 					creditDeclinedWindow.Topmost = true;
 					hideWindows(creditDeclinedWindow);
 					CurrentDisplayMode = DisplayMode.PURCHASE;
@@ -439,7 +235,7 @@ namespace KioskUI
 				case WindowOperationArgs.Operations.LOYALTY_PAYMENT:
 					// The handler mode is switched to card lookup before the loyalty card is
 					// attached, so the card is set under lookup mode.
-					creditHandler.Mode = OperationMode.CARD_LOOKUP;
+					creditHandler.Mode = OperationMode.REPLENISH;
 					creditHandler.setLoyaltyCard(new LoyaltyCard(CurrentConsumerID, CurrentCardID));
 					loyaltyPaymentWindow.Show();
 					loyaltyPaymentWindow.updateUI();
@@ -447,7 +243,7 @@ namespace KioskUI
 					CurrentDisplayMode = DisplayMode.LOYALTY_REFILL_CC;
 					break;
 				case WindowOperationArgs.Operations.LOYALTY_REFILL:
-					creditHandler.Mode = OperationMode.FUNDS_AUTHORIZATION;
+					creditHandler.Mode = OperationMode.REPLENISH;
 					// The refill screen is the only case that clears ProcessMoreCard after the
 					// reset at the top sets it.
 					ProcessMoreCard = false;
@@ -457,7 +253,7 @@ namespace KioskUI
 					CurrentDisplayMode = DisplayMode.LOYALTY_REQUEST;
 					break;
 				case WindowOperationArgs.Operations.LOYALTY_REQUEST:
-					creditHandler.Mode = OperationMode.CARD_LOOKUP;
+					creditHandler.Mode = OperationMode.REPLENISH;
 					loyaltyRequestWindow.Show();
 					loyaltyRequestWindow.updateUI();
 					hideWindows(loyaltyRequestWindow);
@@ -550,7 +346,7 @@ namespace KioskUI
 					transactionCanceledWindow.UpdateUI();
 					transactionCanceledWindow.Show();
 					// A cancel puts the handler back to ready-for-payment and stops cash intake.
-					creditHandler.Mode = OperationMode.READY_FOR_PAYMENT;
+					creditHandler.Mode = OperationMode.AUTHORIZE;
 					DisableValidator();
 					transactionCanceledWindow.Topmost = true;
 					CurrentDisplayMode = DisplayMode.PURCHASE;

@@ -345,7 +345,7 @@ namespace KioskUI
 
             if (sender.GetType() == typeof(CreditApproved))
             {
-                if (this.creditHandler.Mode == OperationMode.AddCredit)
+                if (this.creditHandler.Mode == OperationMode.REPLENISH)
                 {
                     // Finish funding process
                     showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.PAYMENT_PROCESSING));
@@ -397,7 +397,7 @@ namespace KioskUI
                     CashRefillMode = false;
                     EscrowMode = false;
 
-                    if (this.creditHandler.Mode == OperationMode.AddCredit)
+                    if (this.creditHandler.Mode == OperationMode.REPLENISH)
                     {
                         showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.LOYALTY_FUNDS));
                         logger.Info("Continue from Transaction Canceled (REPLENISH)");
@@ -416,7 +416,7 @@ namespace KioskUI
                         logger.Info("Continue from Transaction Canceled");
                     }
 
-                    this.creditHandler.Mode = OperationMode.Void;
+                    this.creditHandler.Mode = OperationMode.RESET_STATE;
                 }
 
                 // Runs for both branches above, so validator and cash flags are always cleared
@@ -448,7 +448,7 @@ namespace KioskUI
                         ));
                 }
 
-                FinancialResult result = FinancialResult.AuthorizationFailed;
+                FinancialResult result = FinancialResult.RES_FAILED;
 
                 // A scanned token takes precedence; the cast assumes the handler is a
                 // USATCreditHandler whenever a token exists, otherwise it throws
@@ -459,7 +459,7 @@ namespace KioskUI
                 else
                     result = this.creditHandler.AddCreditCash(insertedCashAmount * 100, sales);
 
-                if (result == FinancialResult.Success)
+                if (result == FinancialResult.RES_APPROVED)
                 {
                     // On success the inserted cash becomes the selected loyalty amount so the
                     // funds screen shows it.
@@ -467,7 +467,7 @@ namespace KioskUI
 
                     DisableValidator();
 
-                    this.creditHandler.Mode = OperationMode.Void;
+                    this.creditHandler.Mode = OperationMode.RESET_STATE;
                     CashRefillMode = false;
                     EscrowMode = false;
 
@@ -483,7 +483,7 @@ namespace KioskUI
 
                     DisableValidator();
 
-                    this.creditHandler.Mode = OperationMode.Void;
+                    this.creditHandler.Mode = OperationMode.RESET_STATE;
                     CashRefillMode = false;
                     EscrowMode = false;
 
@@ -661,7 +661,7 @@ namespace KioskUI
                 MessageBox.Show("Probably Shouldn't Be Here.");
 
                 DisableValidator();
-                this.creditHandler.Mode = OperationMode.Void;
+                this.creditHandler.Mode = OperationMode.RESET_STATE;
                 CashRefillMode = false;
                 EscrowMode = false;
 
@@ -702,7 +702,7 @@ namespace KioskUI
                                 ));
                         }
 
-                        FinancialResult result = FinancialResult.AuthorizationFailed;
+                        FinancialResult result = FinancialResult.RES_FAILED;
 
                         // Same precedence as the cash-ready path: a scanned token routes through
                         // the token call, and the amount passed is whole units times 100, so 5
@@ -712,11 +712,11 @@ namespace KioskUI
                         else
                             result = this.creditHandler.AddCreditCash(insertedCashAmount * 100, sales);
 
-                        if (result == FinancialResult.Success)
+                        if (result == FinancialResult.RES_APPROVED)
                         {
                             DisableValidator();
 
-                            this.creditHandler.Mode = OperationMode.Void;
+                            this.creditHandler.Mode = OperationMode.RESET_STATE;
                             CashRefillMode = false;
                             EscrowMode = false;
 
@@ -737,7 +737,7 @@ namespace KioskUI
 
                             DisableValidator();
 
-                            this.creditHandler.Mode = OperationMode.Void;
+                            this.creditHandler.Mode = OperationMode.RESET_STATE;
                             CashRefillMode = false;
                             EscrowMode = false;
 
@@ -757,7 +757,7 @@ namespace KioskUI
 
                             DisableValidator();
 
-                            this.creditHandler.Mode = OperationMode.Void;
+                            this.creditHandler.Mode = OperationMode.RESET_STATE;
                             CashRefillMode = false;
                             EscrowMode = false;
 
@@ -836,7 +836,7 @@ namespace KioskUI
             showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.LOYALTY_FUNDS));
             DisableValidator();
 
-            this.creditHandler.Mode = OperationMode.Void;
+            this.creditHandler.Mode = OperationMode.RESET_STATE;
             CashRefillMode = false;
             EscrowMode = false;
         }

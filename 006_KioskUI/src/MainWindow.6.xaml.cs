@@ -15,7 +15,6 @@ using Microsoft.Win32;
 using NLog;
 using SeltaDor;
 using Talmemex.Devices.Readers.BarcodeScanner;
-using Talmemex.Devices.Readers.CreditCardScanner;
 using Talmemex.Devices.Readers.FingerprintScanner;
 using Talmemex.FinancialManagement;
 
@@ -96,14 +95,14 @@ namespace KioskUI
             _shoppingCart.Clear();
             // Clearing the cart does not go through checkCart, so the reader mode is reset
             // directly. AuthAmount keeps its last value until the next checkCart.
-            creditHandler.Mode = OperationMode.WAITING;
+            creditHandler.Mode = OperationMode.IDLE;
 
         }
 
         public void emptyCartWithSound()
         {
             _shoppingCart.Clear();
-            creditHandler.Mode = OperationMode.WAITING;
+            creditHandler.Mode = OperationMode.IDLE;
             PlaySound(new SoundPlayArgs(Sound.TRANSACTION_CANCELED));
             logger.Info($"Cart was emptied and transaction canceled");
         }
@@ -128,11 +127,11 @@ namespace KioskUI
                 creditHandler.AuthFee = KioskFeeApplied ? KioskFee + KioskFeeTax : 0;
                 // The reader is switched to AUTH only while the cart holds at least one item. An
                 // empty cart always sends it back to WAITING, so it is never authorised for zero.
-                creditHandler.Mode = OperationMode.AUTH;
+                creditHandler.Mode = OperationMode.AUTHORIZE;
             }
             else
             {
-                creditHandler.Mode = OperationMode.WAITING;
+                creditHandler.Mode = OperationMode.IDLE;
             }
         }
         #endregion

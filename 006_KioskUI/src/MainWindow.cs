@@ -21,10 +21,7 @@ namespace KioskUI
     using System.Windows.Media.Imaging;
     using Microsoft.Expression.Encoder.Devices;
     using NLog;
-    using Talmemex.FingerprintScanner;
     using Talmemex.FinancialManagement;
-    using Talmemex.KioskMiddleware.Webservice;
-    using Talmemex.KioskMiddleware.Webservice.Client;
     using SeltaDor;
     using VEDEXEngine;
     using WebcamControl;
@@ -62,7 +59,7 @@ namespace KioskUI
             {
                 if (CurrentShoppingCart.Count() > 0)
                 {
-                    creditHandler.Mode = OperationMode.PURCHASE;
+                    creditHandler.Mode = OperationMode.AUTHORIZE;
                     // On the free vend and receipt screens the cart is emptied without sound.
                     // Every other screen plays audio, so a customer who walked away mid-purchase
                     // hears that the cart was cleared.
@@ -492,37 +489,6 @@ namespace KioskUI
             emptyCart();
 
             searchWindow.clearSearchResults();
-        }
-
-        /// <summary>
-        /// Removes old logs from the database, at most once per day.
-        /// </summary>
-        /// <param name="ts">timespan parameter for how far back logs should be kept</param>
-        public void RemoveOldLogs(TimeSpan ts)
-        {
-            // Runs at most once per calendar day: LogsCleared keeps the date of the last
-            // successful purge. If the delete fails, the date is not updated, so the next call
-            // tries again.
-            if (DateTime.Compare(DateTime.Now.Date, this.LogsCleared) > 0)
-            {
-                try
-                {
-                    // The cutoff is counted back from the current time, not from midnight. For
-                    // example, a 30 day span removes entries older than exactly 30 days ago.
-                    DateTime date = DateTime.Now.Add(-ts);
-                    using (DBDataLayerV2.DatabaseDataAccessV2 db = new DBDataLayerV2.DatabaseDataAccessV2())
-                    {
-                        db.DeleteLogsFromDate(date);
-                    }
-
-                    this.LogsCleared = DateTime.Now.Date;
-                    logger.Info("Removed logs older than {0}", date.ToString());
-                }
-                catch (Exception e)
-                {
-                    logger.Error(e, "There was an error removing old logs");
-                }
-            }
         }
 
         /// <summary>

@@ -11,7 +11,6 @@ using System.Windows.Resources;
 using System.Data.SqlClient;
 using System.Windows.Threading;
 using RestSharp;
-using KioskUI.NetworkMessages;
 using System.Windows.Media.Animation;
 using VEDEXEngine;
 using Talmemex.FinancialManagement;
@@ -389,7 +388,7 @@ namespace KioskUI
 
             // The reader takes the data layer, so it must be created after dataLayerAccess.
             MagStripeReader = new MagTekMagnePrintScanner(dataLayerAccess);
-            MagStripeReader.MaskMode = ReaderSettings.ReaderMaskMode.RDMMinimumMask;
+            MagStripeReader.MaskMode = ReaderSettings.ReaderMaskMode.Mask_6_star_4;
             MagStripeReader.MagstripeConnectionChanged += MagStripeReader_MagstripeConnectionChanged;
             // The sensor board port comes from the DB, so this needs the data layer constructed
             // above.

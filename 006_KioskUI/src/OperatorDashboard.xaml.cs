@@ -170,7 +170,7 @@ namespace KioskUI
                 if ((warningCount == 0 && AlertCount == 0) || spAlerts.Children.Count == 0)
                 {
                     alert = new AlertItem();
-                    alert.SetAlert(new AlertInfo(0, AlertInfo.AlertType.INFORMATIONAL));
+                    alert.SetAlert(new AlertInfo(0, AlertInfo.AlertType.NORMAL));
                     alert.Dismissed += new EventHandler<EventArgs>(Alert_Dismissed);
                     alert.View += new EventHandler<EventArgs>(Alert_View);
                     spAlerts.Children.Add(alert);

@@ -1,6 +1,5 @@
 using DBDataLayerV2;
 using FinancialManagement;
-using MagStripeReader;
 using System;
 using System.Reflection.Emit;
 using System.Windows;
@@ -17,7 +16,7 @@ namespace KioskUI
     {
         private MainWindow winMain = null;
 
-        private PaymentMode _payMode = PaymentMode.CARD_ONLY;
+        private PaymentMode _payMode = PaymentMode.CARDS_ONLY;
 
         public event EventHandler CreditCardSelected = null;
         public event EventHandler MoreCardSelected = null;
@@ -41,7 +40,7 @@ namespace KioskUI
         {
             // The second button is either the loyalty card or cash, depending on the mode. For any
             // other mode, its text and enabled state stay as they were before.
-            if (PayMode == PaymentMode.CARD_ONLY)
+            if (PayMode == PaymentMode.CARDS_ONLY)
             {
                 tbBtnMoreCard.Text = String.Format("{0} Card", winMain.LoyaltyCardName);
                 btnMoreCard.IsEnabled = true;
@@ -107,7 +106,7 @@ namespace KioskUI
                
         private void btnMoreCard_Click(object sender, RoutedEventArgs e)
         {
-            if (PayMode == PaymentMode.CARD_ONLY)
+            if (PayMode == PaymentMode.CARDS_ONLY)
             {
                 if (this.MoreCardSelected != null)
                 {

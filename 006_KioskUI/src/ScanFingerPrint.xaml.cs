@@ -195,7 +195,7 @@ namespace KioskUI
                     // TOKEN_GENERATION must be set before the card wait view appears, so the next
                     // card swipe is read as a token request and raises RegisterTokenReady.
                     zipcode = e.Zipcode;
-                    creditHandler.Mode = OperationMode.TOKEN_GENERATION;
+                    creditHandler.Mode = OperationMode.REGISTER_TOKEN;
                     LoadScanCardWait();
                     break;
                 case FingerPrintAction.REGISTER_CARD:
@@ -500,7 +500,7 @@ namespace KioskUI
                 {
                     // The mode is set from a background thread before the balance request, so the
                     // handler sends the result to the loyalty lookup flow.
-                    creditHandler.Mode = OperationMode.LOYALTY_LOOKUP_INFO;
+                    creditHandler.Mode = OperationMode.INFO;
 
                     logger.Info("Instructing credit handler to lookup loyalty info via token");
                     ((USATCreditHandler)creditHandler).GetTokenBalance(CurrentToken);

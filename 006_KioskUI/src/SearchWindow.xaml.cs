@@ -1,11 +1,4 @@
-using BarcodeScanner;
-using DBLayerV2;
-using DBLayerV2.Utilities;
-using FSI_Common;
-using ImageProcessing;
-using KioskUI.GoogleTagManager;
 using KioskUI.Types;
-using MessageBoxAuto;
 using NLog;
 using SearchResultControl;
 using System;

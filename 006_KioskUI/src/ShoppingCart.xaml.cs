@@ -411,8 +411,8 @@ namespace KioskUI
             // Fee tax in cents. It is rounded to two places first, then scaled. For example, a
             // 2.00 fee at rate 0.1 gives 0.20, stored as 20.
             winMain.KioskFeeTax = (int)(Math.Round(feeVal * taxTotal, 2, MidpointRounding.AwayFromZero) * 100.00);
-            // The payment side gets the same fee tax, in cents, as is shown here.
-            winMain.creditHandler.KioskFeeTax = winMain.KioskFeeTax;
+            // The payment side gets this fee tax, in cents, through AuthFee and creditFinalizePayment
+            // (KioskFee + KioskFeeTax); no credit handler holds a KioskFeeTax of its own.
 
             feeTaxVal = (double)winMain.KioskFeeTax / 100.0;
             // The displayed tax includes the fee's tax.

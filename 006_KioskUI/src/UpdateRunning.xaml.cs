@@ -12,7 +12,8 @@ namespace KioskUI
         /// </summary>
         public UpdateRunning()
         {
-            // Loads the fixed message layout. This window has no behaviour of its own.
+            // Loads the fixed message layout. This window has no behaviour of its own; whoever
+            // opens it must close it.
             InitializeComponent();
         }
     }

@@ -1,5 +1,3 @@
-using KioskUI.Properties;
-using KioskUI.ViewModel;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
