@@ -561,7 +561,8 @@ namespace KioskUI
                 {
                     if (e.Type == TransactionType.Credit)
                     {
-                        dataLayerAccess.AddSaleData(e.TransactionID, e.Amount, e.PurchasedItems, DBDataLayerV2.DatabaseDataAccessV2.ESalesType.Cashless);
+                        // A card refill carries no sale items: its total row holds the refilled amount.
+                        dataLayerAccess.AddSaleData(e.TransactionID, e.Amount, e.PurchasedItems ?? new SalesTransaction((int)e.TransactionID, DateTime.Now), DBDataLayerV2.DatabaseDataAccessV2.ESalesType.Cashless);
                     }
                     // Resetting the mode stops a later refill event from repeating this handling
                     // for the same card.

@@ -185,7 +185,7 @@ namespace DBLayerV2Utilities.Utilities
         /// </summary>
         public void AddSaleData(long transID, int amount, SalesTransaction saleList, DatabaseDataAccessV2.ESalesType type, decimal kioskFee = 0.00M)
         {
-            db.AddSale(0, "0", "Total", saleList.SalesTotalCents, 0.0M, 0.0M, saleList.SaleTime, 3, transID, kioskFee);
+            db.AddSale(0, "0", "Total", amount, 0.0M, 0.0M, saleList.SaleTime, 3, transID, kioskFee);
             foreach (SalesItem item in saleList.Products)
             {
                 for (int i = 0; i < item.Quantity; ++i)
