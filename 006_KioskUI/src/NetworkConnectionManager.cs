@@ -15,9 +15,10 @@ namespace KioskUI
         private List<iOfflineOperation> subscribers = new List<iOfflineOperation>();
 
         /// <summary>
-        /// False after a run in which any subscriber still had transactions left to send.
+        /// False after a run in which any subscriber still had transactions left to send, and
+        /// before the first run, so what was stored before a restart is sent on the first pass.
         /// </summary>
-        public bool OfflineTransactionsComplete { get; private set; } = true;
+        public bool OfflineTransactionsComplete { get; private set; }
 
         public void AddSubscriber(iOfflineOperation subscriber)
         {

@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using System.Xml.Serialization;
+using DBDataLayerV2;
+using DBLayerV2Utilities.Utilities;
+using SeltaDor;
+using Talmemex.Devices.Readers.MagStripeReader;
+using Talmemex.FinancialManagement;
+using Xunit;
+
+namespace Kiosk.Tests
+{
+    /// <summary>
+    /// Card-reader setup (setup program's Hardware Info pass, the kiosk's reader reconnect) and the
+    /// token-account password rotation, through the library steps those screens call.
+    /// </summary>
+    [Collection(TestDatabase.Collection)]
+    public class ReviewOperatorJobsTests : IDisposable
+    {
+        private readonly BarcodeScannerTests.PtyPair pty = new BarcodeScannerTests.PtyPair();
+
+        public void Dispose()
+        {
+            pty.Dispose();
+        }
+
+        /// <summary>Plays the reader's side: answers the serial request written on open.</summary>
+        private void AnswerSerial(string serial)
+        {
+            Task.Run(() =>
+            {
+                using (var host = new StreamReader(new FileStream(pty.Host, FileMode.Open, FileAccess.Read), Encoding.ASCII))
+                {
+                    if (host.ReadLine() == "SN?") pty.WriteLine(serial);
+                }
+            });
+        }
+
+        [Fact]
+        public void HardwareInfoSavesThePolledReaderSerialTheKioskChecksAgainst()
+        {
+            TestDatabase.Fresh();
+            var access = new DBDataLayerV2Wrapper();
+            Environment.SetEnvironmentVariable("MTSCRA_PORT", pty.Device);
+            AnswerSerial("B42A0C1");
+
+            // As the setup program builds the MagTek entry's panel and saves the serial entered.
+            var device = Activator.CreateInstance(typeof(MagTekMagnePrintScanner)) as iVEHardwareComponent;
+            device.ConfigureDevice(access);
+            device.Access = access;
+            string polled = device.PollDeviceForID();
+            device.Access.UpdateOrAddHardwareInfo("MagStripeReader", "MagTek", "USB+DLL", polled, "SecurMag", "POS HID", "", "");
+
+            Assert.Equal("K3MTB42A0C1", polled);
+            Assert.Contains(polled, new DatabaseDataAccessV2().GetHardwareInfo("MagStripeReader").SerialNumber);
+            Assert.Equal(polled, access.getCashlessSerial());
+        }
+
+        [Fact]
+        public void RetryReaderConnectsALateReaderAndRefreshesItsSerial()
+        {
+            Environment.SetEnvironmentVariable("MTSCRA_PORT", pty.Device + ".absent");
+            var reader = new MagTekMagnePrintScanner();
+            reader.ConfigureDevice(null);
+            Assert.Equal(string.Empty, reader.PollDeviceForID());
+
+            var changed = false;
+            reader.MagstripeConnectionChanged += (s, e) => changed = true;
+            Environment.SetEnvironmentVariable("MTSCRA_PORT", pty.Device);
+            AnswerSerial("B42A0C1");
+            reader.ReconnectReader();
+
+            Assert.True(changed);
+            Assert.Equal("K3MTB42A0C1", reader.PollDeviceForID());
+        }
+
+        [Fact]
+        public void TokenAccountPasswordIsRotatedInItsFile()
+        {
+            using (var services = new MiddlewareClientTests.StandIn(s => s.Accounts.Add(new KioskServices.Account { Username = "token", Password = "token-pass", NewPassword = "token-rotated" })))
+            {
+                TestDatabase.Fresh();
+                var db = new DBDataLayerV2Wrapper();
+                db.InsertOrUpdateServiceCredential("Financial_Login", "kiosk", "kiosk-pass", services.Url("ec2"), string.Empty);
+                var serializer = new XmlSerializer(typeof(USATCredentials));
+                using (var file = File.Create("USAT.config"))
+                {
+                    serializer.Serialize(file, new USATCredentials { Serial = "K3MTB42A0C1", Username = "token", Password = "token-pass" });
+                }
+                try
+                {
+                    var reader = new MagTekMagnePrintScanner { DeviceSerial = "K3MTB42A0C1" };
+                    new USATCreditHandler(reader, null, db, new VEJobList(), db).UpdateTokenPassword();
+
+                    using (var file = File.OpenRead("USAT.config"))
+                    {
+                        Assert.Equal("token-rotated", ((USATCredentials)serializer.Deserialize(file)).Password);
+                    }
+                    Assert.Equal("kiosk-pass", db.getFinancialService().Password);
+                }
+                finally
+                {
+                    File.Delete("USAT.config");
+                }
+            }
+        }
+    }
+}
