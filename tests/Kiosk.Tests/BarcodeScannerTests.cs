@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Talmemex.Devices.Readers.BarcodeScanner;
 using Xunit;
 
@@ -37,6 +38,18 @@ namespace Kiosk.Tests
                     var bytes = System.Text.Encoding.ASCII.GetBytes(line + "\r\n");
                     host.Write(bytes, 0, bytes.Length);
                 }
+            }
+
+            /// <summary>Plays a card reader's side: answers the serial request written on open.</summary>
+            public void AnswerSerial(string serial)
+            {
+                Task.Run(() =>
+                {
+                    using (var host = new StreamReader(new FileStream(Host, FileMode.Open, FileAccess.Read), System.Text.Encoding.ASCII))
+                    {
+                        if (host.ReadLine() == "SN?") WriteLine(serial);
+                    }
+                });
             }
 
             public void Dispose()

@@ -21,7 +21,9 @@ namespace Kiosk.Tests
 {
     /// <summary>
     /// The kiosk's own non-screen classes (006_KioskUI, linked in) and the first commit's workers
-    /// that use them, on a new database file per test, against the stand-in services.
+    /// that use them, on a new database file per test, against the stand-in services: offline
+    /// payments (also those left from before a restart), receipts, the middleware worker and cash
+    /// collection, loyalty sign-up and a second card.
     /// </summary>
     [Collection(TestDatabase.Collection)]
     public class KioskClassesTests : IDisposable
@@ -51,13 +53,20 @@ namespace Kiosk.Tests
             Assert.True(done());
         }
 
-        [Fact]
-        public void OfflineWorkerSendsStoredPaymentOnceTheServiceAnswers()
+        /// <summary>A card payment of 250 stored offline, as the handler stores one, with the Financial_Login row.</summary>
+        private DBDataLayerV2Wrapper StoredOfflinePayment()
         {
             var wrapper = new DBDataLayerV2Wrapper();
             wrapper.AddServiceCredential("Financial_Login", "kiosk", "kiosk-pass", "", services.Url("ec2"));
             string track = ";4111111111111111=25121010000000000000?";
             wrapper.StoreOfflineAuth(250, Convert.ToHexString(Encoding.ASCII.GetBytes(track)), track.Length, "KSN", OfflineTransactionTypes.Sale, ";411111******1111", 1);
+            return wrapper;
+        }
+
+        [Fact]
+        public void OfflineWorkerSendsStoredPaymentOnceTheServiceAnswers()
+        {
+            DBDataLayerV2Wrapper wrapper = StoredOfflinePayment();
             services.Stop();
             var handler = new USATCreditHandler(new MagTekMagnePrintScanner() { DeviceSerial = "K3MT0001" }, null, wrapper, null, wrapper);
             var monitor = new NetworkConnectionManager();
@@ -80,6 +89,33 @@ namespace Kiosk.Tests
             Assert.Empty(wrapper.GetPendingAuths(OfflineTransactionTypes.Sale));
             JsonElement card = services.State.GetProperty("Cards").EnumerateArray().First(c => c.GetProperty("Number").GetString() == "4111111111111111");
             Assert.Equal(100000 - 250, card.GetProperty("Balance").GetInt64());
+        }
+
+        [Fact]
+        public void PaymentStoredBeforeARestartIsSentByTheNewWorker()
+        {
+            DBDataLayerV2Wrapper wrapper = StoredOfflinePayment();
+            // As MainWindow starts: a new handler and monitor that have sent nothing yet.
+            var handler = new USATCreditHandler(new MagTekMagnePrintScanner() { DeviceSerial = "K3MT0001" }, null, wrapper, null, wrapper);
+            var monitor = new NetworkConnectionManager();
+            monitor.AddSubscriber(handler);
+            // The worker's token is static: this run gets its own and puts the other one back.
+            FieldInfo cts = typeof(RunOfflineTransactionsWorker).GetField("cts", BindingFlags.NonPublic | BindingFlags.Static);
+            object shared = cts.GetValue(null);
+            cts.SetValue(null, new CancellationTokenSource());
+            try
+            {
+                new RunOfflineTransactionsWorker(handler, monitor).Start();
+                for (int i = 0; i < 100 && wrapper.GetPendingAuths(OfflineTransactionTypes.Sale).Any(); i++) Thread.Sleep(200);
+            }
+            finally
+            {
+                while (handler.OfflineTransactionsInProgress) Thread.Sleep(100);
+                ((CancellationTokenSource)cts.GetValue(null)).Cancel();
+                Thread.Sleep(500); // the worker's loops see the cancel before the shared token is back
+                cts.SetValue(null, shared);
+            }
+            Assert.Empty(wrapper.GetPendingAuths(OfflineTransactionTypes.Sale));
         }
 
         [Fact]
@@ -166,6 +202,39 @@ namespace Kiosk.Tests
                 Assert.Equal(1, found.returnCode);
                 Assert.Equal("User found", found.returnMessage);
             }
+        }
+
+        [Fact]
+        public void ExistingLoyaltyUserRegistersAnotherCard()
+        {
+            // LookupLoyaltyUser and the confirmation's Submit both reach the service through Loyalty_Login.
+            db.InsertOrUpdateServiceCredential("Loyalty_Login", "", "", services.Url("ps"), "");
+            using (var client = new psPortTypeClient("psHttpSoap11Endpoint", db.GetServiceCredential("Loyalty_Login").EndpointURL))
+            {
+                Assert.Equal(1, client.getUser("dana@example.com", "secret").returnCode);
+                Assert.NotEqual(1, client.registerAnotherCard("dana@example.com", "secret", "6396210000000002", "999").returnCode);
+                Assert.Equal(1, client.registerAnotherCard("dana@example.com", "secret", "6396210000000002", "456").returnCode);
+            }
+            JsonElement card = services.State.GetProperty("Cards").EnumerateArray().First(c => c.GetProperty("Number").GetString() == "6396210000000002");
+            Assert.Equal(501, card.GetProperty("ConsumerId").GetInt32());
+        }
+
+        [Fact]
+        public void CashCollectionSendsBillsSinceTheLastCollection()
+        {
+            db.InsertOrUpdateServiceCredential("Kiosk_Middleware", "kiosk@example.com", "kiosk-pass", services.Url("middleware/"), string.Empty);
+            db.AddOption((int)Options.KIOSK_NAME, "KIOSK_NAME", "KIOSK1");
+            db.AddDexEvent("-1", "DEX_BILL_ADDED_5", DateTime.Now.AddSeconds(-2));
+            db.AddDexEvent("-1", "DEX_BILL_ADDED_5", DateTime.Now.AddSeconds(-2));
+            db.AddDexEvent("-1", "DEX_BILL_ADDED_1", DateTime.Now.AddSeconds(-2));
+
+            Assert.True(KioskMiddlewareWorker.PostCashCollection());
+            Assert.True(KioskMiddlewareWorker.PostCashCollection());
+
+            JsonElement[] sent = services.State.GetProperty("Middleware").GetProperty("Cash").GetProperty("KIOSK1").EnumerateArray().ToArray();
+            Assert.Equal(3, sent.Length);
+            Assert.Equal(11m, sent.Take(2).Sum(c => c.GetProperty("Denomination").GetDecimal() * c.GetProperty("Quantity").GetInt32()));
+            Assert.Equal(0, sent[2].GetProperty("Quantity").GetInt32());
         }
     }
 }

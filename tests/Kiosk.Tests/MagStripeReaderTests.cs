@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Talmemex.Devices.Readers.MagStripeReader;
 using Xunit;
 
@@ -36,13 +33,7 @@ namespace Kiosk.Tests
         public void OpeningRaisesConnectionChangedWithTheReadersSerial()
         {
             // The reader answers the serial request written on open.
-            Task.Run(() =>
-            {
-                using (var host = new StreamReader(new FileStream(pty.Host, FileMode.Open, FileAccess.Read), Encoding.ASCII))
-                {
-                    if (host.ReadLine() == "SN?") pty.WriteLine("B42A0C1");
-                }
-            });
+            pty.AnswerSerial("B42A0C1");
             var changed = false;
             scanner.MagstripeConnectionChanged += (s, e) => changed = true;
             scanner.ConfigureDevice(null);

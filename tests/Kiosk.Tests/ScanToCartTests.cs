@@ -18,9 +18,9 @@ namespace Kiosk.Tests
     /// MainWindow.Scanner_BarcodeScanned does.
     /// </summary>
     [Collection(TestDatabase.Collection)]
-    public class ReviewStartJobsTests
+    public class ScanToCartTests
     {
-        public ReviewStartJobsTests()
+        public ScanToCartTests()
         {
             TestDatabase.Fresh();
         }

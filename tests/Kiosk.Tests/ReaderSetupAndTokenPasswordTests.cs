@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
-using System.Threading.Tasks;
 using System.Xml.Serialization;
 using DBDataLayerV2;
 using DBLayerV2Utilities.Utilities;
@@ -17,7 +15,7 @@ namespace Kiosk.Tests
     /// token-account password rotation, through the library steps those screens call.
     /// </summary>
     [Collection(TestDatabase.Collection)]
-    public class ReviewOperatorJobsTests : IDisposable
+    public class ReaderSetupAndTokenPasswordTests : IDisposable
     {
         private readonly BarcodeScannerTests.PtyPair pty = new BarcodeScannerTests.PtyPair();
 
@@ -26,25 +24,13 @@ namespace Kiosk.Tests
             pty.Dispose();
         }
 
-        /// <summary>Plays the reader's side: answers the serial request written on open.</summary>
-        private void AnswerSerial(string serial)
-        {
-            Task.Run(() =>
-            {
-                using (var host = new StreamReader(new FileStream(pty.Host, FileMode.Open, FileAccess.Read), Encoding.ASCII))
-                {
-                    if (host.ReadLine() == "SN?") pty.WriteLine(serial);
-                }
-            });
-        }
-
         [Fact]
         public void HardwareInfoSavesThePolledReaderSerialTheKioskChecksAgainst()
         {
             TestDatabase.Fresh();
             var access = new DBDataLayerV2Wrapper();
             Environment.SetEnvironmentVariable("MTSCRA_PORT", pty.Device);
-            AnswerSerial("B42A0C1");
+            pty.AnswerSerial("B42A0C1");
 
             // As the setup program builds the MagTek entry's panel and saves the serial entered.
             var device = Activator.CreateInstance(typeof(MagTekMagnePrintScanner)) as iVEHardwareComponent;
@@ -69,7 +55,7 @@ namespace Kiosk.Tests
             var changed = false;
             reader.MagstripeConnectionChanged += (s, e) => changed = true;
             Environment.SetEnvironmentVariable("MTSCRA_PORT", pty.Device);
-            AnswerSerial("B42A0C1");
+            pty.AnswerSerial("B42A0C1");
             reader.ReconnectReader();
 
             Assert.True(changed);
