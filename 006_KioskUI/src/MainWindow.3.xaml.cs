@@ -483,11 +483,14 @@ namespace KioskUI
 
             if (creditHandler.Mode == OperationMode.AUTHORIZE || creditHandler.Mode == OperationMode.REPLENISH)
             {
-                if (paymentProcessingWindow != null)
+                Application.Current.Dispatcher.Invoke(() =>
                 {
-                    paymentProcessingWindow.Topmost = true;
-                }
-                paymentSelectWindow.Hide();
+                    if (paymentProcessingWindow != null)
+                    {
+                        paymentProcessingWindow.Topmost = true;
+                    }
+                    paymentSelectWindow.Hide();
+                });
             }
         }
 
@@ -503,12 +506,15 @@ namespace KioskUI
             {
                 if (CurrentDisplayMode == DisplayMode.CHECKOUT || CurrentDisplayMode == DisplayMode.SEARCH)
                 {
-                    searchWindow.Topmost = false;
-                    if (paymentProcessingWindow != null)
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
-                        paymentProcessingWindow.Topmost = true;
-                    }
-                    paymentSelectWindow.Hide();
+                        searchWindow.Topmost = false;
+                        if (paymentProcessingWindow != null)
+                        {
+                            paymentProcessingWindow.Topmost = true;
+                        }
+                        paymentSelectWindow.Hide();
+                    });
                 }
             }
         }
@@ -523,11 +529,14 @@ namespace KioskUI
             ResetGlobalTimer();
             // The processing window is closed and cleared, so the null checks elsewhere don't
             // touch a closed window.
-            if (paymentProcessingWindow != null)
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                paymentProcessingWindow.Close();
-                paymentProcessingWindow = null;
-            }
+                if (paymentProcessingWindow != null)
+                {
+                    paymentProcessingWindow.Close();
+                    paymentProcessingWindow = null;
+                }
+            });
 
             switch (e.ErrorType)
             {

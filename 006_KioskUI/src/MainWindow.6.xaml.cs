@@ -115,10 +115,9 @@ namespace KioskUI
                 foreach (ShoppingListItem item in CurrentShoppingCart)
                 {
                     // Prices are summed in whole cents: price 1.25 plus tax 0.10 at quantity 2
-                    // gives (int)(100 * 1.35 * 2) = 270. The cast truncates each line rather than
-                    // rounding, so a product that lands just under a whole cent loses that
-                    // fraction.
-                    cost += (int)(100 * (item.CartItem.Price + item.CartItem.TaxAmount) * item.Quantity);
+                    // gives 270. Each line is rounded to the cent, so 1.99 + 0.08 gives 207 even
+                    // though the double lands just under it.
+                    cost += ((item.CartItem.Price + item.CartItem.TaxAmount) * item.Quantity).DollarsToCents();
                 }
                 // AuthAmount holds only the items, in cents. The fee is kept apart in AuthFee, so
                 // the two values must not be added together here.

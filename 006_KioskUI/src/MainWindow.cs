@@ -34,9 +34,9 @@ namespace KioskUI
     {
         public void SetReceiptTimer()
         {
-            // Takes the absolute gap between the two timeouts, so the result is the same whichever
-            // one is larger; for example 90 and 30 give 60, and so do 30 and 90.
-            timerTime = Math.Abs(GlobalTimeout - ReceiptTimeout);
+            // TimerDone ends the receipt screen once timerTime reaches ReceiptTimeout, so counting
+            // from zero keeps the screen ReceiptTimeout seconds after a print, send or cancel.
+            timerTime = 0;
         }
 
         /// <summary>

@@ -342,7 +342,7 @@ namespace KioskUI
             // refreshed unless it is showing.
             if (ConfigPagesInView)
             {
-                configureKioskWindow.UpdateUI();
+                Application.Current.Dispatcher.Invoke(() => configureKioskWindow.UpdateUI());
             }
         }
 

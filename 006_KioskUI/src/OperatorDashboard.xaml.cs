@@ -116,10 +116,10 @@ namespace KioskUI
                     if (info != null && (info.WarningTemperature != 0 || info.ShutdownTemperature != 0))
                     {
 
-                        // The label packs the sensor id, the duration and the two thresholds into
-                        // one line. For example, sensor 3 with duration 10, warning 40 and
-                        // shutdown 50 gives "T3:W10F:WD40M:S50F".
-                        string TempName = String.Format("T{0}:W{1}F:WD{2}M:S{3}F", temperature.SensorId, info.WarningDuration, info.WarningTemperature, info.ShutdownTemperature);
+                        // The label packs the sensor id, the warning temperature, the duration and
+                        // the shutdown temperature into one line. For example, sensor 3 with warning
+                        // 40, duration 10 and shutdown 50 gives "T3:W40F:WD10M:S50F".
+                        string TempName = String.Format("T{0}:W{1}F:WD{2}M:S{3}F", temperature.SensorId, info.WarningTemperature, info.WarningDuration, info.ShutdownTemperature);
 
                         tempView = new TemperatureView(info.AreaId, TempName, (decimal)temperature.Temperature, temperature.SensorId, info.ShutdownTemperature, info.WarningTemperature);
                         tempView.ShowReset(temperature.IsShutdown);

@@ -72,9 +72,8 @@ namespace KioskUI
 
         private void btnYes_Click(object sender, RoutedEventArgs e)
         {
-            // This powers the machine off at once, with no delay and no further prompt. The -s
-            // switch shuts down rather than restarts.
-            Process.Start("shutdown.exe", "-s -t 0");
+            // This restarts the machine at once, with no delay and no further prompt (-r).
+            Process.Start("shutdown.exe", "-r -t 0");
         }
 
         /// <summary>

@@ -407,6 +407,12 @@ namespace KioskUI
         #region Credit Handler Events
         private void CreditHandler_RegisterTokenReady(object sender, EventArgs e)
         {
+            // The handler raises this on the card reader's thread; the views are built on the UI thread.
+            if (!App.Current.Dispatcher.CheckAccess())
+            {
+                App.Current.Dispatcher.Invoke(() => CreditHandler_RegisterTokenReady(sender, e));
+                return;
+            }
             LoadProcessingView();
 
             // The cast assumes the injected financial manager is a USATCreditHandler. Any other
@@ -451,7 +457,10 @@ namespace KioskUI
 
         private void CreditHandler_ImproperTokenPaymentMethod(object sender, EventArgs e)
         {
-            LoadStatusView(String.Format("Invalid card scan detected.{0}Kiosk is not processing that card type at this moment.", Environment.NewLine), false, true);
+            App.Current.Dispatcher.Invoke(() =>
+            {
+                LoadStatusView(String.Format("Invalid card scan detected.{0}Kiosk is not processing that card type at this moment.", Environment.NewLine), false, true);
+            });
         }
         #endregion
 
