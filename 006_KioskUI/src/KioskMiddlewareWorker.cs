@@ -15,9 +15,6 @@ using System.Data.Entity.Core.Objects;
 
 namespace KioskUI
 {
-    // Names the middleware's Kiosk type even where a namespace Kiosk is in scope (the test project's).
-    using Kiosk = KioskMiddleware.Database.Kiosk;
-
     public partial class KioskMiddlewareWorker
     {
         private static CancellationTokenSource cts = new CancellationTokenSource();

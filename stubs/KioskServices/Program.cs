@@ -64,8 +64,8 @@ namespace KioskServices
             var app = builder.Build();
             var payment = new Payment(store);
             var loyalty = new Loyalty(store);
-            app.MapPost("/ec2", ctx => Soap.Handle(ctx, payment.Operations, false));
-            app.MapPost("/ps", ctx => Soap.Handle(ctx, loyalty.Operations, true));
+            app.MapPost("/ec2", ctx => Soap.Handle(ctx, payment.Operations));
+            app.MapPost("/ps", ctx => Soap.Handle(ctx, loyalty.Operations));
             new Middleware(store).Map(app);
             app.MapPost("/email/messages", ctx => Mail.Post(ctx, store));
             app.Start();
@@ -226,24 +226,22 @@ namespace KioskServices
 
     #region SOAP
     /// <summary>
-    /// One SOAP request: the operation element's children, found by local name or, when the service
-    /// allows it, else by position (a client may name its parameters differently).
+    /// One SOAP request: the operation element's children, found by local name.
     /// </summary>
     public class SoapCall
     {
         private readonly XElement[] args;
-        private readonly bool positional;
-        public SoapCall(XElement[] args, bool positional) { this.args = args; this.positional = positional; }
+        public SoapCall(XElement[] args) { this.args = args; }
 
-        public string S(string name, int index)
+        public string S(string name)
         {
-            XElement e = args.FirstOrDefault(a => a.Name.LocalName == name) ?? (positional && index < args.Length ? args[index] : null);
+            XElement e = args.FirstOrDefault(a => a.Name.LocalName == name);
             return e?.Value ?? string.Empty;
         }
 
-        public long L(string name, int index)
+        public long L(string name)
         {
-            return long.TryParse(S(name, index), NumberStyles.Integer, CultureInfo.InvariantCulture, out long v) ? v : 0;
+            return long.TryParse(S(name), NumberStyles.Integer, CultureInfo.InvariantCulture, out long v) ? v : 0;
         }
     }
 
@@ -262,10 +260,9 @@ namespace KioskServices
         /// <summary>
         /// Answers in the request's SOAP version (1.1 or 1.2). The reply element is the operation's
         /// name + "Response" in the operation's namespace; its "return" child and the fields inside
-        /// take the namespace the request's children used. WS-Addressing headers are answered with
-        /// Action and RelatesTo when the request carried a MessageID.
+        /// take the namespace the request's children used.
         /// </summary>
-        public static async Task Handle(HttpContext ctx, Dictionary<string, Func<SoapCall, Reply>> operations, bool positional)
+        public static async Task Handle(HttpContext ctx, Dictionary<string, Func<SoapCall, Reply>> operations)
         {
             XDocument doc = await XDocument.LoadAsync(ctx.Request.Body, LoadOptions.None, ctx.RequestAborted);
             XElement envelope = doc.Root;
@@ -289,23 +286,11 @@ namespace KioskServices
             {
                 XElement[] args = op.Elements().ToArray();
                 XNamespace child = args.Length > 0 ? args[0].Name.Namespace : XNamespace.None;
-                Reply fields = work(new SoapCall(args, positional));
+                Reply fields = work(new SoapCall(args));
                 reply = new XElement(op.Name.Namespace + (op.Name.LocalName + "Response"),
                     new XElement(child + "return", fields.Select(f => new XElement(child + f.Key, Format(f.Value)))));
             }
             var outEnvelope = new XElement(env + "Envelope", new XAttribute(XNamespace.Xmlns + "s", env.NamespaceName));
-            XElement messageId = envelope.Elements().FirstOrDefault(e => e.Name.LocalName == "Header")?
-                .Elements().FirstOrDefault(e => e.Name.LocalName == "MessageID");
-            if (messageId != null && op != null)
-            {
-                XNamespace wsa = messageId.Name.Namespace;
-                string action = ctx.Request.Headers["SOAPAction"].ToString().Trim('"');
-                Match m = Regex.Match(ctx.Request.ContentType ?? string.Empty, "action=\"?([^\";]+)");
-                if (m.Success) action = m.Groups[1].Value;
-                outEnvelope.Add(new XElement(env + "Header",
-                    new XElement(wsa + "Action", new XAttribute(env + "mustUnderstand", "1"), action + "Response"),
-                    new XElement(wsa + "RelatesTo", messageId.Value)));
-            }
             outEnvelope.Add(new XElement(env + "Body", reply));
             await ctx.Response.WriteAsync(new XDocument(outEnvelope).ToString(SaveOptions.DisableFormatting));
         }
@@ -348,7 +333,7 @@ namespace KioskServices
 
         private static bool LoggedIn(State s, SoapCall c)
         {
-            return s.Accounts.Any(a => a.Username == c.S("username", 0) && a.Password == c.S("password", 1));
+            return s.Accounts.Any(a => a.Username == c.S("username") && a.Password == c.S("password"));
         }
 
         /// <summary>Null when the id is accepted (and recorded); else the refusal that fixTransID reads.</summary>
@@ -408,14 +393,14 @@ namespace KioskServices
         /// <summary>Holds amount on the card when it is there to hold; the outcome is recorded either way.</summary>
         private static Reply Authorize(State s, SoapCall c, Card card, Func<Reply, Reply> extra)
         {
-            string serial = c.S("serialNumber", 2);
-            long tranId = c.L("tranId", 3);
-            long amount = c.L("amount", 4);
+            string serial = c.S("serialNumber");
+            long tranId = c.L("tranId");
+            long amount = c.L("amount");
             string refusal = CheckTranId(s, serial, tranId);
             if (refusal != null) return extra(Result(3, refusal));
             if (card == null) return extra(Result(3, "Card not recognised"));
             bool approved = amount > 0 && Available(s, card) >= amount;
-            s.Transactions.Add(new Tran { Serial = serial, TranId = tranId, CardNumber = card.Number, Amount = amount, Status = approved ? "held" : "declined", Attributes = c.S("attributes", 10) });
+            s.Transactions.Add(new Tran { Serial = serial, TranId = tranId, CardNumber = card.Number, Amount = amount, Status = approved ? "held" : "declined", Attributes = c.S("attributes") });
             return extra(approved ? Result(2, "Approved") : Result(3, "Declined: insufficient funds"));
         }
 
@@ -423,7 +408,7 @@ namespace KioskServices
         {
             return store.Locked(s =>
             {
-                Card card = FindCard(s, Pan(c.S("encryptedCardDataHex", 7)));
+                Card card = FindCard(s, Pan(c.S("encryptedCardDataHex")));
                 Func<Reply, Reply> extra = r => r.Add("cardType", card == null ? "Unknown" : CardType(s, card));
                 if (!LoggedIn(s, c)) return extra(Result(0, "Invalid username or password"));
                 return Authorize(s, c, card, extra);
@@ -434,9 +419,9 @@ namespace KioskServices
         {
             return store.Locked(s =>
             {
-                Func<Reply, Reply> extra = r => r.Add("newTranId", c.L("tranId", 3));
+                Func<Reply, Reply> extra = r => r.Add("newTranId", c.L("tranId"));
                 if (!LoggedIn(s, c)) return extra(Result(0, "Invalid username or password"));
-                return Authorize(s, c, FindToken(s, c.S("cardData", 5)), extra);
+                return Authorize(s, c, FindToken(s, c.S("cardData")), extra);
             });
         }
 
@@ -445,10 +430,10 @@ namespace KioskServices
             return store.Locked(s =>
             {
                 if (!LoggedIn(s, c)) return Result(0, "Invalid username or password");
-                string serial = c.S("serialNumber", 2);
-                long tranId = c.L("tranId", 3);
-                long amount = c.L("amount", 4);
-                string result = c.S("tranResult", 5);
+                string serial = c.S("serialNumber");
+                long tranId = c.L("tranId");
+                long amount = c.L("amount");
+                string result = c.S("tranResult");
                 Tran tran = s.Transactions.LastOrDefault(t => t.Serial == serial && t.TranId == tranId);
                 if (tran == null) return Result(5, "No transaction " + tranId);
                 if (result == "C")
@@ -473,7 +458,7 @@ namespace KioskServices
             return store.Locked(s =>
             {
                 if (!LoggedIn(s, c)) return Result(0, "Invalid username or password").Add("cardType", "").Add("balanceAmount", 0).Add("consumerId", 0).Add("cardId", 0).Add("attributes", "");
-                Card card = plain ? FindToken(s, c.S("cardData", 3)) : FindCard(s, Pan(c.S("encryptedCardDataHex", 5)));
+                Card card = plain ? FindToken(s, c.S("cardData")) : FindCard(s, Pan(c.S("encryptedCardDataHex")));
                 if (card == null) return Result(3, "Card not recognised").Add("cardType", "Unknown").Add("balanceAmount", 0).Add("consumerId", 0).Add("cardId", 0).Add("attributes", "");
                 string attributes = string.Format("firstname={0}\nlastname={1}\nemail={2}", card.FirstName, card.LastName, card.Email);
                 return Result(1, "OK").Add("cardType", CardType(s, card)).Add("balanceAmount", Available(s, card))
@@ -485,7 +470,7 @@ namespace KioskServices
         {
             return store.Locked(s =>
             {
-                Account account = s.Accounts.FirstOrDefault(a => a.Username == c.S("username", 0) && a.Password == c.S("password", 1));
+                Account account = s.Accounts.FirstOrDefault(a => a.Username == c.S("username") && a.Password == c.S("password"));
                 if (account == null) return Result(0, "Invalid username or password").Add("newUsername", "").Add("newPassword", "");
                 string newUsername = account.NewUsername ?? string.Empty;
                 string newPassword = account.NewPassword ?? string.Empty;
@@ -501,9 +486,9 @@ namespace KioskServices
         /// <summary>Adds amount to the loyalty card named by card and consumer id, paid by payer (null for cash).</summary>
         private static Reply Replenish(State s, SoapCall c, Card payer, long cardId, long consumerId)
         {
-            string serial = c.S("serialNumber", 2);
-            long tranId = c.L("tranId", 3);
-            long amount = c.L("amount", 4);
+            string serial = c.S("serialNumber");
+            long tranId = c.L("tranId");
+            long amount = c.L("amount");
             string refusal = CheckTranId(s, serial, tranId);
             if (refusal != null) return Result(3, refusal);
             Card target = s.Cards.FirstOrDefault(k => k.CardId == cardId && k.ConsumerId == consumerId && IsLoyalty(s, k));
@@ -521,9 +506,9 @@ namespace KioskServices
             return store.Locked(s =>
             {
                 if (!LoggedIn(s, c)) return Result(0, "Invalid username or password");
-                Card payer = FindCard(s, Pan(c.S("encryptedCardDataHex", 7)));
+                Card payer = FindCard(s, Pan(c.S("encryptedCardDataHex")));
                 if (payer == null) return Result(3, "Card not recognised");
-                return Replenish(s, c, payer, c.L("replenishCardId", 10), c.L("replenishConsumerId", 11));
+                return Replenish(s, c, payer, c.L("replenishCardId"), c.L("replenishConsumerId"));
             });
         }
 
@@ -532,7 +517,7 @@ namespace KioskServices
             return store.Locked(s =>
             {
                 if (!LoggedIn(s, c)) return Result(0, "Invalid username or password");
-                return Replenish(s, c, null, c.L("replenishCardId", 5), c.L("replenishConsumerId", 6));
+                return Replenish(s, c, null, c.L("replenishCardId"), c.L("replenishConsumerId"));
             });
         }
 
@@ -543,9 +528,9 @@ namespace KioskServices
                 Func<int, string, Card, string, Reply> reply = (code, message, card, hex) => Result(code, message)
                     .Add("tokenHex", hex).Add("cardId", card?.CardId ?? 0).Add("consumerId", card?.ConsumerId ?? 0);
                 if (!LoggedIn(s, c)) return reply(0, "Invalid username or password", null, "");
-                string refusal = CheckTranId(s, c.S("serialNumber", 2), c.L("tranId", 3));
+                string refusal = CheckTranId(s, c.S("serialNumber"), c.L("tranId"));
                 if (refusal != null) return reply(3, refusal, null, "");
-                Card card = FindCard(s, Pan(c.S("encryptedCardDataHex", 6)));
+                Card card = FindCard(s, Pan(c.S("encryptedCardDataHex")));
                 if (card == null) return reply(3, "Card not recognised", null, "");
                 string hex = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
                 s.Tokens.Add(new Token { Hex = hex, CardNumber = card.Number });
@@ -558,9 +543,9 @@ namespace KioskServices
             return store.Locked(s =>
             {
                 if (!LoggedIn(s, c)) return Result(0, "Invalid username or password");
-                Card card = FindToken(s, c.S("cardId", 3) + "|" + c.S("tokenHex", 4));
+                Card card = FindToken(s, c.S("cardId") + "|" + c.S("tokenHex"));
                 if (card == null) return Result(3, "Token not found");
-                s.Tokens.RemoveAll(t => t.Hex.Equals(c.S("tokenHex", 4), StringComparison.OrdinalIgnoreCase));
+                s.Tokens.RemoveAll(t => t.Hex.Equals(c.S("tokenHex"), StringComparison.OrdinalIgnoreCase));
                 return Result(1, "Token removed");
             });
         }
@@ -602,9 +587,9 @@ namespace KioskServices
         {
             return store.Locked(s =>
             {
-                LoyaltyUser user = s.LoyaltyUsers.FirstOrDefault(u => u.Login == c.S("username", 0));
+                LoyaltyUser user = s.LoyaltyUsers.FirstOrDefault(u => u.Login == c.S("username"));
                 if (user == null) return Result(0, "User not found");
-                if (user.Password != c.S("password", 1)) return Result(0, "Invalid password");
+                if (user.Password != c.S("password")) return Result(0, "Invalid password");
                 return Result(1, "User found");
             });
         }
@@ -613,18 +598,18 @@ namespace KioskServices
         {
             return store.Locked(s =>
             {
-                bool byEmail = c.S("preferredCommType", 2) == "1";
-                string login = byEmail ? c.S("email", 3) : c.S("mobile", 4);
-                string password = c.S("password", 13);
+                bool byEmail = c.S("preferredCommType") == "1";
+                string login = byEmail ? c.S("email") : c.S("mobile");
+                string password = c.S("password");
                 if (login.Length == 0) return Result(0, byEmail ? "E-mail is required" : "Mobile number is required");
-                if (password.Length == 0 || password != c.S("confirmPassword", 14)) return Result(0, "Passwords do not match");
+                if (password.Length == 0 || password != c.S("confirmPassword")) return Result(0, "Passwords do not match");
                 if (s.LoyaltyUsers.Any(u => u.Login == login)) return Result(0, "User already exists");
-                Card card = FreeCard(s, c.S("cardNum", 0), c.S("securityCode", 1), out string error);
+                Card card = FreeCard(s, c.S("cardNum"), c.S("securityCode"), out string error);
                 if (card == null) return Result(0, error);
                 var user = new LoyaltyUser
                 {
-                    Login = login, Password = password, Email = c.S("email", 3), Mobile = c.S("mobile", 4),
-                    FirstName = c.S("firstname", 6), LastName = c.S("lastname", 7),
+                    Login = login, Password = password, Email = c.S("email"), Mobile = c.S("mobile"),
+                    FirstName = c.S("firstname"), LastName = c.S("lastname"),
                     ConsumerId = Math.Max(1000, s.LoyaltyUsers.Select(u => u.ConsumerId).DefaultIfEmpty(0).Max()) + 1,
                 };
                 s.LoyaltyUsers.Add(user);
@@ -637,9 +622,9 @@ namespace KioskServices
         {
             return store.Locked(s =>
             {
-                LoyaltyUser user = s.LoyaltyUsers.FirstOrDefault(u => u.Login == c.S("username", 0) && u.Password == c.S("password", 1));
+                LoyaltyUser user = s.LoyaltyUsers.FirstOrDefault(u => u.Login == c.S("username") && u.Password == c.S("password"));
                 if (user == null) return Result(0, "Invalid username or password");
-                Card card = FreeCard(s, c.S("cardNum", 2), c.S("securityCode", 3), out string error);
+                Card card = FreeCard(s, c.S("cardNum"), c.S("securityCode"), out string error);
                 if (card == null) return Result(0, error);
                 Register(card, user);
                 return Result(1, "Your card has been registered");

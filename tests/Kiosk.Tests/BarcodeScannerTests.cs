@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Talmemex.Devices.Readers.BarcodeScanner;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     public class BarcodeScannerTests
     {

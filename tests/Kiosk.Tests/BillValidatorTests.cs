@@ -8,7 +8,7 @@ using SeltaDor;
 using Talmemex.FinancialManagement;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     /// <summary>
     /// The bill validator as DBDataLayerV2Wrapper.getBillValidator builds it, on a socat

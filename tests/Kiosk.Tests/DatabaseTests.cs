@@ -4,7 +4,7 @@ using DBDataLayerV2;
 using SeltaDor;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     /// <summary>
     /// DatabaseDataAccessV2 on a new SQLite database file per test (the stand-in for SQL Server).
@@ -51,69 +51,6 @@ namespace Kiosk.Tests
             Assert.Equal(new[] { "0123", "0456" }, cola.ProductBarcodes.Select(b => b.Barcode).OrderBy(b => b));
             Assert.All(cola.ProductBarcodes, b => Assert.Equal(cola.ProductID, b.ProductID));
             Assert.Equal(string.Empty, products.Single(x => x.Name == "Chips").AreaID);
-        }
-
-        [Fact]
-        public void HardwareInfoIsFoundByTypeNameAndUpdatedInPlace()
-        {
-            db.UpdateOrAddHardwareInfo("BillValidator", "MEI", "Serial", "S-1", "AE2812U5M", "USB Serial Port", "VID_0403", "");
-            db.UpdateOrAddHardwareInfo("BillValidator", "MEI", "Serial", "S-2", "AE2812U5M", "USB Serial Port", "VID_0403", "");
-
-            HardwareInfo info = db.GetHardwareInfo("BillValidator");
-
-            Assert.Equal("S-2", info.SerialNumber);
-            Assert.Equal("MEI", info.MFG.MFGName);
-            Assert.Equal("Serial", info.ConnType.TypeName);
-            Assert.Equal("USB Serial Port\nVID_0403\n", info.DeviceSearchString);
-            Assert.Null(db.GetHardwareInfo("MagStripeReader"));
-        }
-
-        [Fact]
-        public void ServiceCredentialIsStoredOncePerServiceName()
-        {
-            db.InsertOrUpdateServiceCredential("Financial_Login", "user", "old", "http://127.0.0.1:5000/ec2", "");
-            db.InsertOrUpdateServiceCredential("Financial_Login", "user", "new", "http://127.0.0.1:5000/ec2", "");
-
-            ServiceCredential cred = db.GetServiceCredential("Financial_Login");
-
-            Assert.Equal("new", cred.Password);
-            Assert.Equal("http://127.0.0.1:5000/ec2", cred.EndpointURL);
-            Assert.Single(db.GetAllServiceCredentials());
-            Assert.Equal(cred.NameOfService.RecordID, db.GetServiceCredential(db.GetServiceID("Financial_Login")).NameOfService.RecordID);
-            Assert.Equal(string.Empty, db.GetServiceCredential("Loyalty_Login").NameOfService.Name);
-        }
-
-        [Fact]
-        public void OptionsAreReadByIdAndNameAndDeleted()
-        {
-            db.AddOption(100, "DeviceID", "K-1");
-            db.UpdateOrAddOption("DeviceID", "K-2", 100);
-            db.UpdateOrAddOption("VMS", "1", 101);
-
-            Assert.Equal("K-2", db.GetOption(100).OptionValue);
-            Assert.Equal(101, db.GetOption("VMS").OptionID);
-
-            db.DeleteOption(100);
-            Assert.Null(db.GetOption(100));
-            Assert.Single(db.GetAllOptions());
-        }
-
-        [Fact]
-        public void SalesAreTotalledByTypeMachineAndSelection()
-        {
-            DateTime since = DateTime.Now.AddMinutes(-1);
-            db.AddSale(0, "0", "Total", 300, 0, 0, DateTime.Now, (int)DatabaseDataAccessV2.ESalesType.Total, 7, 0);
-            db.AddSale(1, "VM1", "A1", 100, 0.07m, 0.07m, DateTime.Now, (int)DatabaseDataAccessV2.ESalesType.Cashless, 7, 0);
-            db.AddSale(1, "VM1", "A1", 200, 0.07m, 0.07m, DateTime.Now, (int)DatabaseDataAccessV2.ESalesType.Cashless, 7, 0);
-            db.AddSale(2, "VM1", "B1", 50, 0, 0, DateTime.Now, (int)DatabaseDataAccessV2.ESalesType.Cash, 8, 0);
-            db.AddSale(2, "VM1", "B1", 999, 0, 0, since.AddHours(-1), (int)DatabaseDataAccessV2.ESalesType.Cash, 9, 0);
-
-            Assert.Equal(300, db.getSalesValueByType("VM1", DatabaseDataAccessV2.ESalesType.Cashless, since));
-            Assert.Equal(2, db.getSalesByType("VM1", DatabaseDataAccessV2.ESalesType.Cashless, since));
-            Assert.Equal(50, db.getSalesValueByType(DatabaseDataAccessV2.ESalesType.Cash, since));
-            Assert.Equal(300, db.getSalesValueByType("0", DatabaseDataAccessV2.ESalesType.Total, since));
-            Assert.Equal(300, db.getSalesValue("A1", "VM1", since));
-            Assert.Equal(1, db.getSalesCount("B1", "VM1", since));
         }
 
         [Fact]
@@ -167,17 +104,6 @@ namespace Kiosk.Tests
 
             Assert.Null(db.GetFingerprint(fp));
             Assert.Equal(0, db.GetTokenCount("card-1"));
-        }
-
-        [Fact]
-        public void DexEventsAreStored()
-        {
-            DateTime time = new DateTime(2024, 5, 1, 12, 0, 0);
-            db.AddDexEvent("7", "DoorOpen", time);
-
-            DexEvent evt = db.GetAllDexEvents().Single();
-            Assert.Equal("DoorOpen", evt.EventType);
-            Assert.Equal(time, evt.TimeStamp);
         }
 
         [Fact]

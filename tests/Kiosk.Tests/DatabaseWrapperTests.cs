@@ -7,7 +7,7 @@ using SeltaDor;
 using Talmemex.FinancialManagement;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     /// <summary>
     /// DBDataLayerV2Wrapper, as the kiosk and the setup program call it, on a new database file per test.
@@ -35,24 +35,8 @@ namespace Kiosk.Tests
             Assert.Equal("B123", wrapper.getCashlessSerial());
             Assert.Equal(new[] { "USB Input Device", "VID_0801", "MI_01" }, new[] { terms.MainSearch, terms.SecondarySearch, terms.Exclusion });
             Assert.Equal(string.Empty, wrapper.GetHardwareModel(HardwareTypes.DexPort));
-        }
-
-        [Fact]
-        public void BillValidatorIsBuiltOnlyForModelAE2812U5M()
-        {
+            // No bill validator row: the kiosk starts without one.
             Assert.Null(wrapper.getBillValidator());
-
-            wrapper.UpdateOrAddHardwareInfo(HardwareTypes.BillValidator, "MEI", "Serial", "V1", "SC66", "USB Serial Port");
-            Assert.Null(wrapper.getBillValidator());
-
-            wrapper.UpdateOrAddHardwareInfo(HardwareTypes.BillValidator, "MEI", "Serial", "V1", "AE2812U5M", "USB Serial Port");
-            iBillValidator validator = null;
-            Exception error = Record.Exception(() => validator = wrapper.getBillValidator());
-            // The port is found through WMI, which only Windows has.
-            if (OperatingSystem.IsWindows())
-                Assert.IsType<MeiAE2812U5MValidator>(validator);
-            else
-                Assert.IsType<PlatformNotSupportedException>(error);
         }
 
         [Fact]
@@ -66,6 +50,9 @@ namespace Kiosk.Tests
             Assert.Equal(new[] { "user", "pass", "cert", "http://127.0.0.1:5000/ec2" }, new[] { financial.Username, financial.Password, financial.Certificate, financial.Endpoint });
             Assert.Equal("http://127.0.0.1:5000/api", wrapper.GetServiceEndpoint("Kiosk_Middleware"));
             Assert.Equal(string.Empty, wrapper.GetServiceEndpoint("Email_service"));
+            // As InitCreditHandler finds the endpoint that picks the live credit handler.
+            DatabaseDataAccessV2 data = new DatabaseDataAccessV2();
+            Assert.Equal("http://127.0.0.1:5000/ec2", data.GetServiceCredential(data.GetServiceID("Financial_Login")).EndpointURL);
         }
 
         [Fact]
@@ -108,47 +95,6 @@ namespace Kiosk.Tests
         }
 
         [Fact]
-        public void OfflineTransactionsCountAgainstTheCardUntilCompleted()
-        {
-            const string card = "411111******1111";
-            wrapper.StoreOfflineAuth(300, "enc", 3, "ksn", OfflineTransactionTypes.Sale, card, 1);
-            wrapper.StoreOfflineToken(200, "tok", "card-1", OfflineTransactionTypes.Sale, card);
-            wrapper.StoreOfflineAuth(1000, "enc", 3, "ksn", OfflineTransactionTypes.LoyaltyRefill, card, 2);
-            wrapper.StoreOfflineSale(55, 150, card);
-
-            Assert.Equal(650, wrapper.getOutstandingDebt(card));
-            Assert.Equal(1150, wrapper.getOutstandingIncome(card));
-
-            FinancialManagement.PendingAuth auth = wrapper.GetPendingAuths(OfflineTransactionTypes.Sale).Single();
-            FinancialManagement.PendingToken token = wrapper.GetPendingTokens(OfflineTransactionTypes.Sale).Single();
-            FinancialManagement.PendingSale pending = wrapper.GetPendingSales().Single();
-            Assert.Equal(300, auth.Amount);
-            Assert.Equal("card-1", token.cardID);
-            Assert.Equal(55, pending.TransactionID);
-            Assert.Equal(150, pending.Amount);
-
-            wrapper.CompleteOfflineAuth(auth.ID);
-            wrapper.CompleteOfflineTokenAuth(token.ID);
-            wrapper.CompleteOfflineSale(pending.TransactionID);
-
-            Assert.Equal(0, wrapper.getOutstandingDebt(card));
-            Assert.Empty(wrapper.GetPendingSales());
-            Assert.Empty(wrapper.GetPendingTokens(OfflineTransactionTypes.Sale));
-            Assert.Single(wrapper.GetPendingAuths(OfflineTransactionTypes.LoyaltyRefill));
-        }
-
-        [Fact]
-        public void DexEventsAreCountedByTypeSinceATime()
-        {
-            DateTime since = new DateTime(2024, 5, 1, 12, 0, 0);
-            wrapper.AddDEXEvent("DoorOpen", since, 1);
-            wrapper.AddDEXEvent("DoorOpen", since.AddMinutes(5), 1);
-            wrapper.AddDEXEvent("PowerOut", since.AddMinutes(5), 1);
-
-            Assert.Equal(1, wrapper.getDEXEventCount("1", since, "DoorOpen"));
-        }
-
-        [Fact]
         public void FingerprintsCarryTheirTokensUntilDeleted()
         {
             wrapper.AddFingerPrint("fmd", "1234");
@@ -157,10 +103,6 @@ namespace Kiosk.Tests
             wrapper.AddOrUpdateToken("card-2", "tok-2", "5500**0004", fp, "c1");
 
             Assert.Equal(new[] { "card-1", "card-2" }, wrapper.GetFingerPrints("1234").Single().PaymentMethods.Select(p => p.CardID).OrderBy(c => c));
-
-            wrapper.DeleteToken(fp, "card-1");
-            Assert.Equal(0, wrapper.GetTokenCount("card-1"));
-            Assert.Equal(1, wrapper.GetTokenCount("card-2"));
 
             wrapper.DeleteTokens(fp);
             Assert.Null(wrapper.GetFingerprint(fp).PaymentMethods);

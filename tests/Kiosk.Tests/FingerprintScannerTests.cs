@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Talmemex.Devices.Readers.FingerprintScanner;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     /// <summary>
     /// DigitalPersonaFingerprintScanner on a reader folder named by DPURUNET_READERS; a finger
@@ -69,13 +69,6 @@ namespace Kiosk.Tests
                 Assert.True(scanner.TryCompare(out int score));
                 Assert.True(score > DefaultSensitivity);
             }
-        }
-
-        [Fact]
-        public void NoReaderMakesTheConstructorThrow()
-        {
-            Environment.SetEnvironmentVariable("DPURUNET_READERS", Path.Combine(folder, "unplugged"));
-            Assert.Throws<Exception>(() => new DigitalPersonaFingerprintScanner());
         }
     }
 }

@@ -7,7 +7,7 @@ using NLog;
 using NLog.Config;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     /// <summary>
     /// The kiosk's NLog.config (006_KioskUI) writes tblLogs rows that the operator dashboard, the log

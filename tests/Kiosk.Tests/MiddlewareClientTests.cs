@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json;
@@ -10,11 +9,11 @@ using KioskMiddleware.Webservice.Client;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     /// <summary>
-    /// The middleware job (heartbeat, products, sales, cash) through KioskWebServiceClient against
-    /// the stand-in services (stubs/KioskServices) on a free loopback port.
+    /// The stand-in services (stubs/KioskServices) the tests share, and KioskWebServiceClient's
+    /// refusal without a kiosk name (the middleware job itself runs in KioskClassesTests).
     /// </summary>
     public class MiddlewareClientTests : IDisposable
     {
@@ -67,52 +66,10 @@ namespace Kiosk.Tests
             services.Dispose();
         }
 
-        private KioskWebServiceClient Client(string password = "kiosk-pass")
-        {
-            return new KioskWebServiceClient(services.Url("middleware/"), "kiosk@example.com", password);
-        }
-
-        [Fact]
-        public void ClientGetsProductsAndPostsSalesCashAndHeartbeat()
-        {
-            var client = Client();
-            Assert.True(client.Ping());
-
-            List<Product> products = client.GetProducts("KIOSK1");
-            Assert.Equal(new[] { "Cola 12oz", "Chips" }, products.Select(p => p.Name));
-            Assert.Equal(1.25m, products[0].Price);
-            Assert.Equal("049000000443", products[0].Barcodes.Single().Barcode);
-
-            var sale = new Sale { TransactionId = "1700000001", TransactionDate = DateTime.UtcNow, Fee = 0.5m, SaleItems = new List<SaleItem>() };
-            Assert.True(client.PostSales("KIOSK1", new List<Sale> { sale }));
-            var collection = new Collection { CollectionDate = DateTime.UtcNow, Denomination = 5m, Quantity = 3 };
-            Assert.True(client.PostCashCollection("KIOSK1", new List<Collection> { collection }));
-            Assert.True(client.Heartbeat(new KioskMiddleware.Database.Kiosk { Name = "KIOSK1", SerialNumber = "K3MT1" }));
-
-            JsonElement middleware = services.State.GetProperty("Middleware");
-            Assert.Equal("1700000001", middleware.GetProperty("Sales").GetProperty("KIOSK1")[0].GetProperty("TransactionId").GetString());
-            Assert.Equal(3, middleware.GetProperty("Cash").GetProperty("KIOSK1")[0].GetProperty("Quantity").GetInt32());
-            Assert.Equal("K3MT1", middleware.GetProperty("Heartbeats")[0].GetProperty("SerialNumber").GetString());
-        }
-
-        [Fact]
-        public void WrongPasswordGetsNoTokenAndTheCallsFail()
-        {
-            var client = Client("wrong");
-            Assert.Empty(client.GetProducts("KIOSK1"));
-            Assert.False(client.PostSales("KIOSK1", new List<Sale> { new Sale { TransactionId = "1" } }));
-            Assert.False(client.PostCashCollection("KIOSK1", new List<Collection> { new Collection() }));
-            Assert.False(client.Heartbeat(new KioskMiddleware.Database.Kiosk { Name = "KIOSK1" }));
-
-            JsonElement middleware = services.State.GetProperty("Middleware");
-            Assert.Empty(middleware.GetProperty("Sales").EnumerateObject());
-            Assert.Empty(middleware.GetProperty("Heartbeats").EnumerateArray());
-        }
-
         [Fact]
         public void MissingKioskNameFailsWithoutARequest()
         {
-            var client = Client();
+            var client = new KioskWebServiceClient(services.Url("middleware/"), "kiosk@example.com", "kiosk-pass");
             Assert.False(client.PostSales(string.Empty, new List<Sale>()));
             Assert.False(client.Heartbeat(new KioskMiddleware.Database.Kiosk()));
             Assert.Empty(services.State.GetProperty("Middleware").GetProperty("AccessTokens").EnumerateArray());

@@ -8,7 +8,7 @@ using Talmemex.Devices.Readers.MagStripeReader;
 using Talmemex.FinancialManagement;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     /// <summary>
     /// Card-reader setup (setup program's Hardware Info pass, the kiosk's reader reconnect) and the
@@ -29,6 +29,8 @@ namespace Kiosk.Tests
         {
             TestDatabase.Fresh();
             var access = new DBDataLayerV2Wrapper();
+            // The Selections Save writes the reader's row with an empty serial first.
+            access.UpdateOrAddHardwareInfo("MagStripeReader", "MagTek", "USB+DLL", string.Empty, "SecurMag", "POS HID", "", "");
             Environment.SetEnvironmentVariable("MTSCRA_PORT", pty.Device);
             pty.AnswerSerial("B42A0C1");
 

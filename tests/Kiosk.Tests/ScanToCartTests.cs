@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -9,13 +8,13 @@ using Xunit;
 using MiddlewareProduct = KioskMiddleware.Database.Product;
 using MiddlewareBarcode = KioskMiddleware.Database.ProductBarcode;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     /// <summary>
     /// The library steps of the kiosk's scan-to-cart job: products pulled from the middleware are
     /// what the kiosk loads (KioskProductPlanogramHelper, run by TimerDone), a barcode is looked up
-    /// among them and refused while the sensor board reports its area shut down, as
-    /// MainWindow.Scanner_BarcodeScanned does.
+    /// among them, and the sensor board reports the shut-down areas that
+    /// MainWindow.Scanner_BarcodeScanned refuses products from.
     /// </summary>
     [Collection(TestDatabase.Collection)]
     public class ScanToCartTests
@@ -43,6 +42,8 @@ namespace Kiosk.Tests
             new DatabaseDataAccessV2().UpdateOrAddHardwareInfo("TemperatureSensorBoard", "VEI", "USB", "", "VE1015234", "", "", "");
 
             List<KioskPlanogramProduct> products = KioskProductPlanogramHelper.GetAllKioskPlanogramProducts();
+            KioskPlanogramProduct iceCream = products.Single(p => p.Product.Barcodes.Contains("111"));
+            KioskPlanogramProduct chips = products.Single(p => p.Product.Barcodes.Contains("222"));
 
             using (var pty = new BarcodeScannerTests.PtyPair())
             {
@@ -55,18 +56,13 @@ namespace Kiosk.Tests
                 }
                 monitor.UpdateTemperatureSettings();
 
-                Func<string, bool> refused = code =>
-                {
-                    KioskPlanogramProduct item = products.Where(a => a.Product.Barcodes.Contains(code)).FirstOrDefault();
-                    var temperature = monitor.GetTemperatures().Where(x => x.AreaId == item.AreaId).FirstOrDefault();
-                    return item.AreaId != 0 && temperature != null && temperature.IsShutdown;
-                };
-                Assert.True(refused("111"));
-                Assert.False(refused("222"));
+                // The readings Scanner_BarcodeScanned checks by the product's area.
+                Assert.True(monitor.GetTemperatures().Single(x => x.AreaId == iceCream.AreaId).IsShutdown);
+                Assert.DoesNotContain(monitor.GetTemperatures(), x => x.AreaId == chips.AreaId);
             }
 
             // The cart line carries the price and per-unit tax the cart totals are built from.
-            var line = new ShoppingListItem(1, products.Single(p => p.Product.Barcodes.Contains("222")));
+            var line = new ShoppingListItem(1, chips);
             Assert.Equal("Chips", line.CartItem.Product.Name);
             Assert.Equal(1.00, line.CartItem.Price);
             Assert.Equal(0.08, line.CartItem.TaxAmount);

@@ -3,7 +3,7 @@ using System.Threading;
 using SeltaDor;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     public class SeltaDorTests
     {

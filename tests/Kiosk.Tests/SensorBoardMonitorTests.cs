@@ -5,7 +5,7 @@ using DBDataLayerV2;
 using KioskUI;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     [Collection(TestDatabase.Collection)]
     public class SensorBoardMonitorTests

@@ -3,7 +3,7 @@ using System.IO;
 using DBDataLayerV2;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     /// <summary>
     /// The connection string EvtaVanDBConnectionV2 (App.config) names a file under |DataDirectory|.
