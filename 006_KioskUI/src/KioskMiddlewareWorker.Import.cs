@@ -9,17 +9,20 @@ namespace KioskUI
     {
         /// <summary>
         /// Writes the Kiosk Middleware products with their barcodes into tblProducts and
-        /// tblProductBarcodes, adding each area not yet in Areas. With replaceExisting the old
-        /// products and their barcodes are removed first. Areas are kept, because temperature
+        /// tblProductBarcodes, adding each area not yet in Areas. A product is matched to the local
+        /// one by Selection and updated in place, so it keeps its ProductID (pending sales refer to
+        /// it) and gets the new barcodes; the others are added. With replaceExisting the products
+        /// no longer offered are removed with their barcodes. Areas are kept, because temperature
         /// settings refer to their ids.
         /// </summary>
         public static void ImportProducts(List<KioskMiddleware.Database.Product> products, bool replaceExisting)
         {
             using (var db = new EvtaVanDBContextV2())
             {
+                var existing = db.tblProducts.Include(p => p.Barcodes).ToList();
                 if (replaceExisting)
                 {
-                    db.tblProducts.RemoveRange(db.tblProducts.Include(p => p.Barcodes));
+                    db.tblProducts.RemoveRange(existing.Where(e => !products.Any(p => p.Selection == e.Selection)));
                 }
 
                 // New areas are saved first, so their ids exist for the products below
@@ -39,23 +42,26 @@ namespace KioskUI
                 {
                     var area = areas.FirstOrDefault(a => a.Name == product.Area);
 
-                    var newProduct = new tblProduct_Product()
+                    var localProduct = existing.FirstOrDefault(e => e.Selection == product.Selection);
+                    if (localProduct == null)
                     {
-                        Name = product.Name,
-                        Selection = product.Selection,
-                        Price = (double)product.Price,
-                        Tax = (double)product.Tax,
-                        TaxRate = (double)product.TaxRate,
-                        Fee = (double)product.Fee,
-                        AreaId = area == null ? 0 : area.Id
-                    };
+                        localProduct = db.tblProducts.Add(new tblProduct_Product());
+                    }
+                    existing.Remove(localProduct);
+                    db.tblProductBarcodes.RemoveRange(localProduct.Barcodes.ToList());
+
+                    localProduct.Name = product.Name;
+                    localProduct.Selection = product.Selection;
+                    localProduct.Price = (double)product.Price;
+                    localProduct.Tax = (double)product.Tax;
+                    localProduct.TaxRate = (double)product.TaxRate;
+                    localProduct.Fee = (double)product.Fee;
+                    localProduct.AreaId = area == null ? 0 : area.Id;
 
                     foreach (var barcode in product.Barcodes ?? new List<KioskMiddleware.Database.ProductBarcode>())
                     {
-                        newProduct.Barcodes.Add(new tblProductBarcodes_ProductBarcode() { Barcode = barcode.Barcode });
+                        localProduct.Barcodes.Add(new tblProductBarcodes_ProductBarcode() { Barcode = barcode.Barcode });
                     }
-
-                    db.tblProducts.Add(newProduct);
                 }
 
                 db.SaveChanges();

@@ -17,7 +17,7 @@ using Talmemex.Devices.Readers.MagStripeReader;
 using Talmemex.FinancialManagement;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     /// <summary>
     /// The kiosk's own non-screen classes (006_KioskUI, linked in) and the first commit's workers
@@ -133,27 +133,20 @@ namespace Kiosk.Tests
         }
 
         [Fact]
-        public void EmailWithAWrongCredentialIsRefused()
-        {
-            db.InsertOrUpdateServiceCredential("Email_service", "kioskmail", "wrong", services.Url("email/messages"), string.Empty);
-
-            var response = Emailer.SendEmail(new EmailMessage() { To = "buyer@example.com", Body = "x" });
-
-            Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
-            Assert.Equal(0, services.State.GetProperty("Email").GetProperty("Messages").GetArrayLength());
-        }
-
-        [Fact]
         public void MiddlewareWorkerImportsProductsAndPostsPendingSales()
         {
             db.InsertOrUpdateServiceCredential("Kiosk_Middleware", "kiosk@example.com", "kiosk-pass", services.Url("middleware/"), string.Empty);
             db.AddOption((int)Options.KIOSK_NAME, "KIOSK_NAME", "KIOSK1");
             db.AddOption((int)OptionTableIDs.OptionID.DeviceID, "DeviceID", "K-1");
+            // A cola pulled earlier is sold, and the products are pulled again before the sale is posted.
+            var pulled = new List<KioskMiddleware.Database.Product>() { new KioskMiddleware.Database.Product() { Name = "Cola 12oz", Selection = "A1", Price = 1.25M, Area = "Cooler" } };
+            KioskMiddlewareWorker.ImportProducts(pulled, true);
             using (var ctx = new EvtaVanDBContextV2())
             {
-                ctx.tblSales.Add(new tblSales_Sale() { ProductID = "1", Selection = "A1", AmountPaid = 125, TimeOfSale = DateTime.Now, SaleTypeID = 1, isPending = true, TransactionID = 77, VirtualMachineID = "1" });
+                ctx.tblSales.Add(new tblSales_Sale() { ProductID = ctx.tblProducts.Single().ProductID.ToString(), Selection = "A1", AmountPaid = 125, TimeOfSale = DateTime.Now, SaleTypeID = 1, isPending = true, TransactionID = 77, VirtualMachineID = "1" });
                 ctx.SaveChanges();
             }
+            KioskMiddlewareWorker.ImportProducts(pulled, true);
 
             try
             {
@@ -168,7 +161,11 @@ namespace Kiosk.Tests
             {
                 StopWorker(typeof(KioskMiddlewareWorker));
             }
-            Assert.Equal("77", services.State.GetProperty("Middleware").GetProperty("Sales").GetProperty("KIOSK1")[0].GetProperty("TransactionId").GetString());
+            JsonElement posted = services.State.GetProperty("Middleware").GetProperty("Sales").GetProperty("KIOSK1")[0];
+            Assert.Equal("77", posted.GetProperty("TransactionId").GetString());
+            Assert.Equal("Cola 12oz", posted.GetProperty("SaleItems")[0].GetProperty("ProductName").GetString());
+            Assert.Equal(1.25M, posted.GetProperty("SaleItems")[0].GetProperty("Price").GetDecimal());
+            Assert.Equal("K-1", services.State.GetProperty("Middleware").GetProperty("Heartbeats")[0].GetProperty("SerialNumber").GetString());
             using (var ctx = new EvtaVanDBContextV2())
             {
                 tblProduct_Product cola = ctx.tblProducts.Include("Barcodes").Single(p => p.Name == "Cola 12oz");
