@@ -102,6 +102,30 @@ namespace KioskUI
         BOTH
     }
 
+    public static class KioskFeeModeExtensions
+    {
+        /// <summary>
+        /// Whether the kiosk fee is charged on a payment by this card type. With no fee configured
+        /// it counts as applied, so the fee-inclusive total (then equal to the plain one) is used.
+        /// </summary>
+        public static bool AppliesTo(this KioskFeeMode mode, int kioskFee, Talmemex.Devices.Readers.MagStripeReader.CardType cardType)
+        {
+            if (kioskFee <= 0)
+            {
+                return true;
+            }
+            switch (mode)
+            {
+                case KioskFeeMode.CREDIT:
+                    return cardType == Talmemex.Devices.Readers.MagStripeReader.CardType.CREDIT_DEBIT;
+                case KioskFeeMode.LOYALTY:
+                    return cardType == Talmemex.Devices.Readers.MagStripeReader.CardType.Loyalty;
+                default:
+                    return true;
+            }
+        }
+    }
+
     public enum OptionDataType
     {
         TRUE_FALSE,

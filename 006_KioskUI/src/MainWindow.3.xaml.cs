@@ -106,26 +106,9 @@ namespace KioskUI
                 {
                     // With no fee configured, KioskFeeApplied is true, so the fee-inclusive total
                     // is shown. It is equal to GrandTotal only if GrandTotalWithKioskFee adds
-                    // nothing when KioskFee is 0.
-                    if (KioskFee > 0)
-                    {
-                        switch (FeeMode)
-                        {
-                            case KioskFeeMode.CREDIT:
-                                KioskFeeApplied = e.CardType == Talmemex.Devices.Readers.MagStripeReader.CardType.CREDIT_DEBIT;
-                                break;
-                            case KioskFeeMode.LOYALTY:
-                                KioskFeeApplied = e.CardType == Talmemex.Devices.Readers.MagStripeReader.CardType.Loyalty;
-                                break;
-                            case KioskFeeMode.BOTH:
-                                KioskFeeApplied = true;
-                                break;
-                        }
-                    }
-                    else
-                    {
-                        KioskFeeApplied = true;
-                    }
+                    // nothing when KioskFee is 0. The same decision was made before the card was
+                    // authorised (DecideKioskFee), so the settled amount is covered.
+                    DecideKioskFee(e.CardType);
 
                     //Credit || Loyalty = transaction success
                     if (e.ReturnCode == FinancialResult.RES_APPROVED)
@@ -307,8 +290,23 @@ namespace KioskUI
             ResetGlobalTimer();
         }
 
+        /// <summary>
+        /// Decides the kiosk fee for a payment by this card type and hands it to the credit handler
+        /// before the payment is authorised, so the amount authorised covers the amount settled.
+        /// </summary>
+        public void DecideKioskFee(Talmemex.Devices.Readers.MagStripeReader.CardType cardType)
+        {
+            KioskFeeApplied = FeeMode.AppliesTo(KioskFee, cardType);
+            creditHandler.AuthFee = KioskFeeApplied ? KioskFee + KioskFeeTax : 0;
+        }
+
         private void CreditHandler_CardInfoAcquired(object sender, CardDataEventArgs e)
         {
+            // Raised for a swipe before the handler authorises it.
+            if (creditHandler.Mode == OperationMode.AUTHORIZE)
+            {
+                DecideKioskFee(e.Info.Type);
+            }
 
             long balance = e.Info.Balance;
             // A balance of int.MinValue or lower is replaced by 0. Anything above it passes

@@ -129,9 +129,9 @@ namespace KioskUI
 					{
 						// Builds the decline re-authorization total in cents from price plus tax,
 						// times quantity. For example, 1.99 + 0.12 at quantity 3 gives 6.33, which
-						// becomes 633. The int cast truncates rather than rounds, and an empty
-						// cart gives 0.
-						tPrice += (int)(100.0 * ((item.CartItem.Price + item.CartItem.TaxAmount) * item.Quantity));
+						// becomes 633. Each line is rounded to the cent, as checkCart does, and an
+						// empty cart gives 0.
+						tPrice += ((item.CartItem.Price + item.CartItem.TaxAmount) * item.Quantity).DollarsToCents();
 					}
 					creditHandler.AuthAmount = tPrice;
 					// The kiosk fee and its tax are added only when KioskFeeApplied is set.

@@ -478,6 +478,8 @@ namespace KioskUI
                 {
                     if (CurrentToken != null)
                     {
+                        // A token payment is a loyalty payment; its fee is authorised with it.
+                        winMain.DecideKioskFee(Talmemex.Devices.Readers.MagStripeReader.CardType.Loyalty);
                         ((USATCreditHandler)creditHandler).AuthToken(CurrentToken, CurrencyUtilities.DollarsToCents(winMain.GrandTotal));
                     }
                     else

@@ -7,12 +7,13 @@ using System.Threading;
 using DBDataLayerV2;
 using DBLayerV2Utilities.Utilities;
 using FinancialManagement;
+using KioskUI;
 using SeltaDor;
 using Talmemex.Devices.Readers.MagStripeReader;
 using Talmemex.FinancialManagement;
 using Xunit;
 
-namespace Kiosk.Tests
+namespace KioskTests
 {
     /// <summary>
     /// The payment jobs through USATCreditHandler as the kiosk joins it: DBDataLayerV2Wrapper as
@@ -104,19 +105,22 @@ namespace Kiosk.Tests
         }
 
         [Fact]
-        public void CardPurchaseIsApprovedAndSettled()
+        public void CardPurchaseWithTheKioskFeeIsAuthorisedAndSettledWithIt()
         {
             Start();
-            FinancialTransactionEventArgs auth = Authorize(Credit, 450);
+            // Kiosk fee 150 + tax 12 in mode BOTH, decided when the card is read, before it is
+            // authorised, as MainWindow.DecideKioskFee does on CardInfoAcquired.
+            handler.CardInfoAcquired += (s, e) => handler.AuthFee = KioskFeeMode.BOTH.AppliesTo(150, e.Info.Type) ? 162 : 0;
+            FinancialTransactionEventArgs auth = Authorize(Credit, 903);
             Assert.Equal(FinancialResult.RES_APPROVED, auth.ReturnCode);
             Assert.Equal("held", Status(auth.TransactionID));
 
-            Assert.True(handler.creditFinalizePayment(Basket(4.50), 0));
+            Assert.True(handler.creditFinalizePayment(Basket(9.03), 1.62));
             FinancialTransactionEventArgs sale = Take(sales);
             Assert.Equal(FinancialResult.RES_OK, sale.ReturnCode);
             Assert.Equal(auth.TransactionID, sale.TransactionID);
             Assert.Equal("settled", Status(auth.TransactionID));
-            Assert.Equal(100000 - 450, Balance(Credit));
+            Assert.Equal(100000 - 1065, Balance(Credit));
         }
 
         [Fact]
@@ -284,19 +288,21 @@ namespace Kiosk.Tests
             PaymentTokenRecord stored = db.GetFingerPrints("5551234").Single().PaymentMethods[0];
             var token = new TokenData { CardID = stored.CardID, ConsumerID = stored.ConsumerID, MaskedTrackData = stored.MaskedTrackData, Token = stored.Token };
 
-            // Pay by fingerprint (authPlain), settled as a card sale.
+            // Pay by fingerprint (authPlain) with the kiosk fee decided for a loyalty payment, as
+            // ScanFingerPrint.AttemptPayment does; settled as a card sale, fee included.
             handler.Mode = OperationMode.AUTHORIZE;
+            handler.AuthFee = KioskFeeMode.LOYALTY.AppliesTo(150, CardType.Loyalty) ? 162 : 0;
             handler.AuthToken(token, 300);
             FinancialTransactionEventArgs auth = Take(auths);
             Assert.Equal(FinancialResult.RES_APPROVED, auth.ReturnCode);
-            handler.creditFinalizePayment(Basket(3.00), 0);
+            handler.creditFinalizePayment(Basket(3.00), 1.62);
             Assert.Equal(FinancialResult.RES_OK, Take(sales).ReturnCode);
-            Assert.Equal(2200, Balance(Loyalty));
+            Assert.Equal(2500 - 462, Balance(Loyalty));
 
             // Balance by fingerprint.
             handler.Mode = OperationMode.INFO;
-            Assert.Equal(2200, handler.GetTokenBalance(token));
-            Assert.Equal(2200, Take(infos).Balance);
+            Assert.Equal(2038, handler.GetTokenBalance(token));
+            Assert.Equal(2038, Take(infos).Balance);
 
             // Refill by fingerprint: a paying card swiped, the token's card credited, its sale row written.
             DateTime since = DateTime.Now.AddMinutes(-1);
@@ -307,7 +313,7 @@ namespace Kiosk.Tests
             Assert.Equal(FinancialResult.RES_APPROVED, handler.AddCreditToken(token, 1000));
             FinancialTransactionEventArgs refill = Take(refills);
             db.AddSaleData(refill.TransactionID, refill.Amount, refill.PurchasedItems ?? new SalesTransaction((int)refill.TransactionID, DateTime.Now), DatabaseDataAccessV2.ESalesType.Cashless);
-            Assert.Equal(3200, Balance(Loyalty));
+            Assert.Equal(3038, Balance(Loyalty));
             Assert.Equal(1000, db.getTotalSalesValue("0", since));
         }
     }

@@ -2165,7 +2165,7 @@ namespace Talmemex.FinancialManagement
                         , usatcreds.Password //password
                         , usatcreds.Serial
                         , swipeTransactionID //tid
-                        , amount //amount
+                        , amount + AuthFee //amount, with the kiosk fee as a swipe's authorisation has it
                         , tokenPlain //plain>
                         , "K" //entry type
                         , "offline=false");
@@ -2217,8 +2217,7 @@ namespace Talmemex.FinancialManagement
                         }
                     }
                     #region Authorized
-                    // AuthFee is added to the reported amount but was not part of the authorized
-                    // amount.
+                    // The reported amount is the authorized one, fee included.
                     onCardAuthorizationCompleteCompleted(new FinancialTransactionEventArgs(response.@return.newTranId,
                         AuthAmount + AuthFee, (FinancialResult)response.@return.returnCode, null, TransactionType.Token, CardType.Loyalty, true));//Default CardType.Loyalty, as tokens are by default Loyal
                     return;
