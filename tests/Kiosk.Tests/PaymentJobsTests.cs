@@ -216,9 +216,14 @@ namespace KioskTests
         {
             long last = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 1000;
             Start(s => s.LastTranIds[ReaderSerial] = last);
+            handler.AuthFee = 162;
             FinancialTransactionEventArgs auth = Authorize(Credit, 450);
             Assert.Equal(FinancialResult.RES_APPROVED, auth.ReturnCode);
             Assert.Equal(last + 1, auth.TransactionID);
+            // The retried authorisation is settled once with its fee.
+            Assert.True(handler.creditFinalizePayment(Basket(4.50), 1.62));
+            Assert.Equal(FinancialResult.RES_OK, Take(sales).ReturnCode);
+            Assert.Equal(100000 - 612, Balance(Credit));
         }
 
         [Fact]

@@ -813,7 +813,8 @@ namespace Talmemex.FinancialManagement
                         {
                             logger.Info("Authorizing Credit - First Try, need to fix TransactionID and re-attempt with new ID");
                             fixTransID(response.@return.returnMessage);
-                            SaleAmount = amount;
+                            // amount holds the fee; SaleAmount is the amount before it.
+                            SaleAmount = amount - AuthFee;
                             // This is a recursive retry with firstTry false, so at most two
                             // requests are sent for one swipe.
                             return AuthorizeCredit(amount, t2Data, decryptedLen, ksn, card, isLoyaltyCard, false);
