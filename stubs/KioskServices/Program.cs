@@ -43,6 +43,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using static KioskServices.Reply;
 
 namespace KioskServices
 {
@@ -248,6 +249,12 @@ namespace KioskServices
     /// <summary>Reply fields in order: they become the children of the reply's "return" element.</summary>
     public class Reply : List<KeyValuePair<string, object>>
     {
+        /// <summary>A reply that starts with returnCode and returnMessage, as every operation's does.</summary>
+        public static Reply Result(int code, string message)
+        {
+            return new Reply().Add("returnCode", code).Add("returnMessage", message);
+        }
+
         public Reply Add(string name, object value)
         {
             Add(new KeyValuePair<string, object>(name, value));
@@ -326,14 +333,15 @@ namespace KioskServices
             };
         }
 
-        private static Reply Result(int code, string message)
+        /// <summary>The account the call's username and password name, or null.</summary>
+        private static Account FindAccount(State s, SoapCall c)
         {
-            return new Reply().Add("returnCode", code).Add("returnMessage", message);
+            return s.Accounts.FirstOrDefault(a => a.Username == c.S("username") && a.Password == c.S("password"));
         }
 
         private static bool LoggedIn(State s, SoapCall c)
         {
-            return s.Accounts.Any(a => a.Username == c.S("username") && a.Password == c.S("password"));
+            return FindAccount(s, c) != null;
         }
 
         /// <summary>Null when the id is accepted (and recorded); else the refusal that fixTransID reads.</summary>
@@ -361,7 +369,7 @@ namespace KioskServices
             return m.Success ? m.Groups[1].Value : null;
         }
 
-        private static bool IsLoyalty(State s, Card card)
+        public static bool IsLoyalty(State s, Card card)
         {
             return s.LoyaltyPrefixes.Any(p => card.Number.StartsWith(p));
         }
@@ -470,7 +478,7 @@ namespace KioskServices
         {
             return store.Locked(s =>
             {
-                Account account = s.Accounts.FirstOrDefault(a => a.Username == c.S("username") && a.Password == c.S("password"));
+                Account account = FindAccount(s, c);
                 if (account == null) return Result(0, "Invalid username or password").Add("newUsername", "").Add("newPassword", "");
                 string newUsername = account.NewUsername ?? string.Empty;
                 string newPassword = account.NewPassword ?? string.Empty;
@@ -569,15 +577,10 @@ namespace KioskServices
             };
         }
 
-        private static Reply Result(int code, string message)
-        {
-            return new Reply().Add("returnCode", code).Add("returnMessage", message);
-        }
-
         /// <summary>The unregistered loyalty card with this number and security code, or the reason there is none.</summary>
         private static Card FreeCard(State s, string number, string securityCode, out string error)
         {
-            Card card = s.Cards.FirstOrDefault(k => k.Number == number && s.LoyaltyPrefixes.Any(p => k.Number.StartsWith(p)));
+            Card card = s.Cards.FirstOrDefault(k => k.Number == number && Payment.IsLoyalty(s, k));
             error = card == null ? "Card not found" : card.SecurityCode != securityCode ? "Invalid security code"
                 : card.ConsumerId != 0 ? "Card is already registered" : null;
             return error == null ? card : null;

@@ -41,10 +41,16 @@ namespace KioskTests
             services.Dispose();
         }
 
-        /// <summary>The workers keep one static token each; cancelling it ends their loops.</summary>
+        /// <summary>
+        /// The workers keep one static token each: cancelling it ends their loops, and a new one
+        /// lets the next test start them again.
+        /// </summary>
         private static void StopWorker(Type worker)
         {
-            ((CancellationTokenSource)worker.GetField("cts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Cancel();
+            FieldInfo cts = worker.GetField("cts", BindingFlags.NonPublic | BindingFlags.Static);
+            ((CancellationTokenSource)cts.GetValue(null)).Cancel();
+            Thread.Sleep(500); // the worker's loops see the cancel before the new token is in
+            cts.SetValue(null, new CancellationTokenSource());
         }
 
         private static void WaitFor(Func<bool> done)
@@ -99,10 +105,6 @@ namespace KioskTests
             var handler = new USATCreditHandler(new MagTekMagnePrintScanner() { DeviceSerial = "K3MT0001" }, null, wrapper, null, wrapper);
             var monitor = new NetworkConnectionManager();
             monitor.AddSubscriber(handler);
-            // The worker's token is static: this run gets its own and puts the other one back.
-            FieldInfo cts = typeof(RunOfflineTransactionsWorker).GetField("cts", BindingFlags.NonPublic | BindingFlags.Static);
-            object shared = cts.GetValue(null);
-            cts.SetValue(null, new CancellationTokenSource());
             try
             {
                 new RunOfflineTransactionsWorker(handler, monitor).Start();
@@ -111,9 +113,7 @@ namespace KioskTests
             finally
             {
                 while (handler.OfflineTransactionsInProgress) Thread.Sleep(100);
-                ((CancellationTokenSource)cts.GetValue(null)).Cancel();
-                Thread.Sleep(500); // the worker's loops see the cancel before the shared token is back
-                cts.SetValue(null, shared);
+                StopWorker(typeof(RunOfflineTransactionsWorker));
             }
             Assert.Empty(wrapper.GetPendingAuths(OfflineTransactionTypes.Sale));
         }

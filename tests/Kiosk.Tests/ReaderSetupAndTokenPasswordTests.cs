@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Xml.Serialization;
 using DBDataLayerV2;
 using DBLayerV2Utilities.Utilities;
 using SeltaDor;
@@ -72,20 +71,13 @@ namespace KioskTests
                 TestDatabase.Fresh();
                 var db = new DBDataLayerV2Wrapper();
                 db.InsertOrUpdateServiceCredential("Financial_Login", "kiosk", "kiosk-pass", services.Url("ec2"), string.Empty);
-                var serializer = new XmlSerializer(typeof(USATCredentials));
-                using (var file = File.Create("USAT.config"))
-                {
-                    serializer.Serialize(file, new USATCredentials { Serial = "K3MTB42A0C1", Username = "token", Password = "token-pass" });
-                }
+                new USATCredentials { Serial = "K3MTB42A0C1", Username = "token", Password = "token-pass" }.SaveToFile();
                 try
                 {
                     var reader = new MagTekMagnePrintScanner { DeviceSerial = "K3MTB42A0C1" };
                     new USATCreditHandler(reader, null, db, new VEJobList(), db).UpdateTokenPassword();
 
-                    using (var file = File.OpenRead("USAT.config"))
-                    {
-                        Assert.Equal("token-rotated", ((USATCredentials)serializer.Deserialize(file)).Password);
-                    }
+                    Assert.Equal("token-rotated", new USATCredentials().LoadFromFile().Password);
                     Assert.Equal("kiosk-pass", db.getFinancialService().Password);
                 }
                 finally
