@@ -824,6 +824,10 @@ namespace DBDataLayerV2
                     }
 
 
+                    if (!(errorLevel || warnLevel || logType || eventLevel || timestamp))
+                    {
+                        result = result.OrderBy(x => x.Id);
+                    }
                     result = result.Skip(start).Take(end);
                     foreach (var rec in result)
                     {

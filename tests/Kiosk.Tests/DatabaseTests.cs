@@ -118,6 +118,7 @@ namespace KioskTests
             Assert.Equal(3, page.TotalRecords);
             Assert.Equal("ERROR", page.Logs.Single().LogLevel);
             Assert.Equal("ERROR", db.GetAllLogs(0, 1, true, false, false, false, false).Logs.Single().LogLevel);
+            Assert.Equal("INFO", db.GetAllLogs(0, 1, false, false, false, false, false).Logs.Single().LogLevel);
 
             db.DeleteLogsFromDate(day.AddHours(2));
             Assert.Equal(2, db.GetAllLogs().Length);
