@@ -202,6 +202,16 @@ namespace KioskUI
                             log = db.GetAllLogs(StartIndex, EndIndex, false, false, true, false, false, false);
                         }
                         break;
+                    case SortType.EVENT:
+                        if (Direction == SortDirection.ASCENDING)
+                        {
+                            log = db.GetAllLogs(StartIndex, EndIndex, false, false, false, true, false, true);
+                        }
+                        else if (Direction == SortDirection.DESCENDING)
+                        {
+                            log = db.GetAllLogs(StartIndex, EndIndex, false, false, false, true, false, false);
+                        }
+                        break;
                 }
                 TotalRecords = (int)log.TotalRecords;
                 // Shows the Previous and Next buttons for the current page.
