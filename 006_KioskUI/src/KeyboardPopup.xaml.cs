@@ -107,11 +107,14 @@ namespace KioskUI
                 KeyPressed(this, EventArgs.Empty);
 
             // Appends without checking what is already there, so pressing the combo twice gives
-            // ".com.com"; the email check below decides whether Accept is enabled.
+            // ".com.com"; the check for the current mode below decides whether Accept is enabled.
             tbText.Text += ".com";
             // Runs before validation so the address is checked in its trimmed, single-line form.
             CheckLength();
-            btnAccept.IsEnabled = IsValidEmail(tbText.Text);
+            if (args.KBReturnType == KeyboardReturnType.LOYALTY_CARD_WEBSITE)
+                CheckText();
+            else
+                btnAccept.IsEnabled = IsValidEmail(tbText.Text);
             tbText.SelectionStart = tbText.Text.Length;
         }
 
