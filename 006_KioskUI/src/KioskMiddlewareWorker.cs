@@ -419,7 +419,11 @@ namespace KioskUI
                 {
                     Kiosk kiosk = KioskMiddlewareWorker.GetKioskInformation();
 
-                    List<Collection> collections = KioskMiddlewareWorker.GetPendingCollections();
+                    // Bills are counted up to this cutoff, which the CASH_COLLECTION event keeps, so a
+                    // bill added during the post is counted by the next collection.
+                    DateTime collectionCutoff = DateTime.Now;
+
+                    List<Collection> collections = KioskMiddlewareWorker.GetPendingCollections(collectionCutoff);
 
                     // Always send a collection of 0 on a normal collection
                     if (!collections.Any())
@@ -440,7 +444,7 @@ namespace KioskUI
                             EventType = "CASH_COLLECTION",
                             TelemeterID = "N/A",
                             Message = String.Format("Cash Collection Successful - Total Amount Sent: {0:C}", collections.Sum(x => x.Quantity * x.Denomination)),
-                            TimeStamp = DateTime.Now
+                            TimeStamp = collectionCutoff
                         };
 
                         db.tblDexEvents.Add(newEvent);
@@ -460,7 +464,7 @@ namespace KioskUI
             return returnValue;
         }
 
-        private static List<Collection> GetPendingCollections()
+        private static List<Collection> GetPendingCollections(DateTime cutoff)
         {
             var collections = new List<Collection>();
 
@@ -480,11 +484,11 @@ namespace KioskUI
                                                         .Select(e => e.TimeStamp)
                                                         .FirstOrDefault();
 
-                // Counts only bill events newer than the latest CASH_COLLECTION event, so the
-                // event that PostCashCollection writes after a post marks the start of the next
-                // count. If no collection event exists, the cutoff is the default DateTime and
-                // every bill event ever logged is counted.
-                var groupings = db.tblDexEvents.Where(e => e.TimeStamp > lastCashCollection && billEventTypes.Keys.Contains(e.EventType))
+                // Counts only bill events newer than the latest CASH_COLLECTION event and not
+                // after cutoff; the event that PostCashCollection writes after a post carries that
+                // cutoff and marks the start of the next count. If no collection event exists,
+                // every bill event up to cutoff is counted.
+                var groupings = db.tblDexEvents.Where(e => e.TimeStamp > lastCashCollection && e.TimeStamp <= cutoff && billEventTypes.Keys.Contains(e.EventType))
                                                .GroupBy(e => e.EventType)
                                                .Select(gj => new { EventType = gj.Key, Quantity = gj.Count() })
                                                .ToList();
