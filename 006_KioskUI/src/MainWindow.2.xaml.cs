@@ -577,9 +577,12 @@ namespace KioskUI
 
                         case (int)Options.LAST_EMAIL_ALERT:
                             // The value was written with DateTime.ToString in the current culture.
-                            // Convert.ToDateTime reads it back with the same culture rules.
+                            // DateTime.TryParse reads it back with the same culture rules.
                             if (option.OptionName == "LAST_EMAIL_ALERT")
-                                LastAlert = Convert.ToDateTime(option.OptionValue);
+                            {
+                                DateTime parsedAlert;
+                                LastAlert = DateTime.TryParse(option.OptionValue, out parsedAlert) ? parsedAlert : DateTime.Now;
+                            }
                             else
                             {
                                 LastAlert = DateTime.Now;
