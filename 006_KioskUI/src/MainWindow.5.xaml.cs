@@ -442,9 +442,9 @@ namespace KioskUI
                         dataLayerAccess.FakeProduct.Price,
                         dataLayerAccess.FakeProduct.TaxAmount,
                         dataLayerAccess.FakeProduct.TaxRate,
+                        dataLayerAccess.FakeProduct.Selection,
                         dataLayerAccess.FakeProduct.Product.Name,
-                        dataLayerAccess.FakeProduct.Product.ClientID,
-                        dataLayerAccess.FakeProduct.VendingMachine.TelemeterID
+                        dataLayerAccess.FakeProduct.Product.ClientID
                         ));
                 }
 
