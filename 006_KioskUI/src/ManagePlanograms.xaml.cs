@@ -82,7 +82,15 @@ namespace KioskUI
             // do in a seperate thread
             Task.Factory.StartNew(() =>
             {
-                GetPlanograms();
+                try
+                {
+                    GetPlanograms();
+                }
+                catch (Exception)
+                {
+                    // Restore the button and reload the local list so the screen is usable again.
+                    Dispatcher.Invoke(new Action(() => UpdateUI()));
+                }
             });            
         }
         private void GetPlanograms()
