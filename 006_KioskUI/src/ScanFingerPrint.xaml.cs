@@ -78,6 +78,7 @@ namespace KioskUI
         private PaymentTokenRecord CurrentPaymentToken;
         private long CurrentFingerprintID;
         private FingerprintOperation Operation;
+        private bool scannerFaulted;
 
         private DigitalPersonaFingerprintScanner Scanner;
         private MainWindow winMain;
@@ -120,9 +121,11 @@ namespace KioskUI
             try
             {
                 Scanner.CheckReaderStatus();
+                scannerFaulted = false;
             }
             catch (Exception ex)
             {
+                scannerFaulted = true;
                 logger.Error(ex, "Fingerprint scanner disconnected or faulted!  Reader can be re-enabled in the operator dashboard.");
                 LoadStatusView("Fingerprint scanner disconnected or faulted!" + System.Environment.NewLine +
                         "NOTE: Configure Kiosk to re-enable reader", true, false);
@@ -802,6 +805,10 @@ namespace KioskUI
         public void CaptureFingerprint(string phone)
         {
             VerifyScanner();
+            if (scannerFaulted)
+            {
+                return;
+            }
 
             // TryCaptureFingerprint blocks until it returns a quality status string. Only
             // "DP_QUALITY_GOOD" goes on to the lookup, and only a timeout status keeps the scanner
