@@ -218,7 +218,7 @@ namespace KioskUI
                     }
                     else if (thing.Quantity < this.winMain.MaxDuplicatesInCart)
                     {
-                        thing.setNewQuantity(thing.Quantity + newItem.Quantity);
+                        thing.setNewQuantity(Math.Min(thing.Quantity + newItem.Quantity, this.winMain.MaxDuplicatesInCart));
                     }
                 }
             }
