@@ -140,7 +140,10 @@ namespace KioskUI
                             // A sensor seen for the first time gets a reading with both flags
                             // cleared and no timer.
                             tempReading = new TemperatureReading { SensorId = sensor.Key, IsShutdown = false, IsWarning = false };
-                            Temperatures.Add(tempReading);
+                            lock (Temperatures)
+                            {
+                                Temperatures.Add(tempReading);
+                            }
                         }
                         //normalize and validate temperature readings
                         var temperatureSetting = TemperatureSettings.Where(x => x.TempSensorID == tempReading.SensorId).FirstOrDefault();
@@ -171,7 +174,12 @@ namespace KioskUI
         {
             while (!cts.IsCancellationRequested)
             {
-                foreach (var tempReading in Temperatures)
+                List<TemperatureReading> readings;
+                lock (Temperatures)
+                {
+                    readings = Temperatures.ToList();
+                }
+                foreach (var tempReading in readings)
                 {
                     var temperatureSetting = TemperatureSettings.Where(x => x.TempSensorID == tempReading.SensorId).FirstOrDefault();
                     // Readings without a setting are given area 0.
@@ -288,17 +296,20 @@ namespace KioskUI
             {
                 // Tries up to the given number of attempts, 10 seconds apart, until at least one
                 // reading exists.
-                if(GetTemperatures().Any())
+                lock (Temperatures)
                 {
-                    foreach(var temp in GetTemperatures())
+                    if(GetTemperatures().Any())
                     {
-                        tempLog += $"T{temp.SensorId}: ";
-                        // A reading without a value is logged as OFF.
-                        tempLog += temp.Temperature.HasValue ? $"{temp.Temperature}F " : "OFF ";
-                    }
+                        foreach(var temp in GetTemperatures())
+                        {
+                            tempLog += $"T{temp.SensorId}: ";
+                            // A reading without a value is logged as OFF.
+                            tempLog += temp.Temperature.HasValue ? $"{temp.Temperature}F " : "OFF ";
+                        }
 
-                    temperatureLogger.Info(tempLog);
-                    return;
+                        temperatureLogger.Info(tempLog);
+                        return;
+                    }
                 }
 
                 await Task.Delay(TimeSpan.FromSeconds(10));
@@ -363,7 +374,11 @@ namespace KioskUI
                 TemperatureSettings = db.tblTemperatures.Select(t => t).ToList();
                 foreach (var temp in TemperatureSettings)
                 {
-                    var tempReading = Temperatures.Where(x => x.SensorId == temp.TempSensorID).FirstOrDefault();
+                    TemperatureReading tempReading;
+                    lock (Temperatures)
+                    {
+                        tempReading = Temperatures.Where(x => x.SensorId == temp.TempSensorID).FirstOrDefault();
+                    }
                     if (tempReading != null)
                     {
                         tempReading.AreaId = temp.AreaId;
