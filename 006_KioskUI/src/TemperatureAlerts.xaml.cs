@@ -78,9 +78,9 @@ namespace KioskUI
                 {
                     TemperatureConfig ctrl = child as TemperatureConfig;
 
-                    // A missing reading falls back to 0, but if no reading carries this sensor ID
-                    // at all, FirstOrDefault yields null and this line throws.
-                    ctrl.SetTemperature(lstTemperatures.Where(a => a.SensorId == ctrl.TemperatureSensorID).FirstOrDefault().Temperature ?? 0);
+                    // A missing reading falls back to 0, as does a sensor ID that no reading
+                    // carries at all.
+                    ctrl.SetTemperature(lstTemperatures.Where(a => a.SensorId == ctrl.TemperatureSensorID).FirstOrDefault()?.Temperature ?? 0);
                 }
             }
         }
