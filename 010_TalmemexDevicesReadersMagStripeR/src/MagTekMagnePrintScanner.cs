@@ -184,9 +184,9 @@ namespace Talmemex.Devices.Readers.MagStripeReader
 
             // Unencrypted length is the masked track length, and zero means the reader raised a
             // priming event rather than a swipe.
-            int count = cardData.getTrack2Masked().Length;
+            int count = (cardData.getTrack2Masked() ?? String.Empty).Length;
             // Do not trigger handler on a reader prime
-            if (count == 0) // Do Nothing on reader open
+            if (count == 0 && cardData.getTrack2Masked() != null) // Do Nothing on reader open
             {
                 return;
             }
@@ -201,7 +201,7 @@ namespace Talmemex.Devices.Readers.MagStripeReader
             if (masked == null) // Track2 format invalid or blank
             {
                 logger.Info("Swipe error, card not read properly.");
-                
+                return;
             }
             
             // A swipe is raised only on the configured mask; a match on the other mask is logged
