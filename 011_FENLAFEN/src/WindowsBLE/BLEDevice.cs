@@ -40,6 +40,11 @@ namespace FENLAFEN.WindowsBLE
         /// </summary>
         private bool m_closing = false;
 
+        /// <summary>
+        /// Increased each time a watcher starts; an older watcher stops once it no longer matches.
+        /// </summary>
+        private int m_watcherGeneration = 0;
+
         private IntPtr m_hDevice = (IntPtr) 0;
         private IntPtr m_hGattService = (IntPtr) 0;
 
@@ -242,6 +247,7 @@ namespace FENLAFEN.WindowsBLE
         {
             //Run an event loop to look for the connection after the reader has started.  When the reader resets, the connection is
             // dropped and we need to close our handles and wait for a new connection.
+            int generation = Interlocked.Increment(ref m_watcherGeneration);
             Task.Factory.StartNew(obj =>
             {
                 bool bConnected = false;
@@ -256,7 +262,7 @@ namespace FENLAFEN.WindowsBLE
                 // Resolved once; an empty id is passed on to isDeviceConnected unchanged.
                 string m_instanceID = thisDevice.getDeviceInstanceId();
 
-                while (bContinue && isConnected())
+                while (bContinue && isWatching(generation))
                 {
                     bConnected = thisDevice.isDeviceConnected(m_instanceID);
                     if (bConnected == false)
@@ -270,7 +276,7 @@ namespace FENLAFEN.WindowsBLE
                         for (int retry = 0; retry < 5; retry++)
                         {
                             Thread.Sleep(1000);
-                            if (!isConnected())
+                            if (!isWatching(generation))
                             {
                                 bContinue = false;
                                 break;
@@ -279,9 +285,12 @@ namespace FENLAFEN.WindowsBLE
                     }
                 }
 
-                // Runs on every exit path of the loop; if Close is already running, it returns at
-                // once.
-                thisDevice.Close();
+                // Runs only while this watcher's session is still open; if Close is already
+                // running, it returns at once.
+                if (isWatching(generation))
+                {
+                    thisDevice.Close();
+                }
 
             }, this);
         }
@@ -299,6 +308,11 @@ namespace FENLAFEN.WindowsBLE
             }
 
             return true;
+        }
+
+        private bool isWatching(int generation)
+        {
+            return isConnected() && generation == Volatile.Read(ref m_watcherGeneration);
         }
 
         /// <summary>
@@ -393,11 +407,10 @@ namespace FENLAFEN.WindowsBLE
         /// <param name="state">A bool representing the state of the device.</param>
         private void SetState(bool state)
         {
-            // m_state is updated only when a handler exists, so without a handler isConnected
-            // stays false and the watcher stops right away.
+            // m_state is always updated; the handler is raised only when one exists.
+            m_state = state;
             if (m_stateChangedEventHandler != null)
             {
-                m_state = state;
                 m_stateChangedEventHandler(m_state);
             }
         }
@@ -569,9 +582,8 @@ namespace FENLAFEN.WindowsBLE
 
         /// <summary>
         /// Registers a value-changed callback for a single characteristic on the service handle. On
-        /// success it records the event handle and the attribute handle used to filter events. A
-        /// nonzero result with a positive last Win32 error is also reported as true, with no event
-        /// handle stored.
+        /// success it records the event handle and the attribute handle used to filter events. Any
+        /// nonzero result is reported as false, with no event handle stored.
         /// </summary>
         protected bool RegisterGattCallback(BthLeGattCharacteristic characteristic)
         {
@@ -606,7 +618,7 @@ namespace FENLAFEN.WindowsBLE
                 int iError = Marshal.GetLastWin32Error();
                 if (iError > 0)
                 {
-                    retVal = true;
+                    retVal = false;
                 }
             }
 
@@ -898,6 +910,12 @@ namespace FENLAFEN.WindowsBLE
             {
                 BthLeGattCharacteristicValue gattCharValue = (BthLeGattCharacteristicValue)Marshal.PtrToStructure(lpDataValue, typeof(BthLeGattCharacteristicValue));
                 byte[] data = gattCharValue.Data;
+                int nSize = (int)gattCharValue.DataSize;
+                if (data != null && nSize >= 0 && nSize < data.Length)
+                {
+                    data = new byte[nSize];
+                    Array.Copy(gattCharValue.Data, 0, data, 0, nSize);
+                }
 
                 if (m_notificationReceivedEventHandler != null && data != null && data.Length > 0)
                 {
