@@ -67,11 +67,16 @@ namespace FENLAFEN.WindowsBLE
         }
 
         /// <summary>
-        /// Releases only the two handles. The event registration is undone only by Close, so
-        /// disposing without Close leaves the callback registered.
+        /// Unregisters the value-changed event, then releases the two handles.
         /// </summary>
         protected virtual void Dispose(bool bDisposing)
         {
+            if (m_hGattEvent != IntPtr.Zero)
+            {
+                BluetoothGATTUnregisterEvent(m_hGattEvent, 0);
+                m_hGattEvent = IntPtr.Zero;
+            }
+
             if (m_hGattService != IntPtr.Zero)
             {
                 CloseHandle(m_hGattService);
@@ -382,12 +387,11 @@ namespace FENLAFEN.WindowsBLE
             }
             else
             {
-                // A failed registration with a positive last error still returns true, and
-                // m_hGattEvent then stays zero.
+                // A failed registration returns false, and m_hGattEvent then stays zero.
                 int nErr = Marshal.GetLastWin32Error();
                 if (nErr > 0)
                 {
-                    success = true;
+                    success = false;
                 }
             }
 
