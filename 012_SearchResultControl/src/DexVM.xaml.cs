@@ -110,8 +110,8 @@ namespace SearchResultControl
             this.spLoading.Visibility = Visibility.Visible;
             this.tbLoading.Text = "Loading Please Wait . . .";
             this.DoneLoading = false;
-            // RunWorkerAsync throws InvalidOperationException if the worker is still busy. Calling
-            // setLoading again before the bar completes fails.
+            // If the worker is still busy, calling setLoading again keeps the running progress
+            // rather than starting a second run.
             this.CreateProgress();
         }
 
@@ -207,7 +207,10 @@ namespace SearchResultControl
             //Create Progress Bar
             this.numbers.Clear();
             this.pbLoading.Value = 0;
-            progressWorker.RunWorkerAsync();
+            if (!progressWorker.IsBusy)
+            {
+                progressWorker.RunWorkerAsync();
+            }
         }
 
     }
