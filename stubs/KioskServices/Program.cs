@@ -1,8 +1,8 @@
 // Stand-in for the kiosk's four outside servers, which cannot be had here. One program on loopback,
 // each service under its own path, all state kept in one JSON file:
-//   /ec2              the card-payment SOAP 1.2 service (ec2PortType in 007_Talmemex): the
+//   /ec2              the card-payment SOAP 1.2 service (ec2PortType in Talmemex): the
 //                     operations USATCreditHandler calls
-//   /ps               the loyalty SOAP 1.1 service (psPortType in 006_KioskUI/src/USATMoreCardAPI):
+//   /ps               the loyalty SOAP 1.1 service (psPortType in KioskUI/src/USATMoreCardAPI):
 //                     getUser, createUserWithMobile, registerAnotherCard
 //   /middleware/      the kiosk middleware REST API that KioskWebServiceClient calls
 //   /email/messages   the e-mail API that the kiosk's Emailer posts to

@@ -20,7 +20,7 @@ using Xunit;
 namespace KioskTests
 {
     /// <summary>
-    /// The kiosk's own non-screen classes (006_KioskUI, linked in) and the first commit's workers
+    /// The kiosk's own non-screen classes (KioskUI, linked in) and the first commit's workers
     /// that use them, on a new database file per test, against the stand-in services: offline
     /// payments (also those left from before a restart), receipts, the middleware worker and cash
     /// collection, loyalty sign-up and a second card.

@@ -10,7 +10,7 @@ using Xunit;
 namespace KioskTests
 {
     /// <summary>
-    /// The kiosk's NLog.config (006_KioskUI) writes tblLogs rows that the operator dashboard, the log
+    /// The kiosk's NLog.config (KioskUI) writes tblLogs rows that the operator dashboard, the log
     /// viewer and the alert e-mail read back through DatabaseDataAccessV2.
     /// </summary>
     [Collection(TestDatabase.Collection)]
