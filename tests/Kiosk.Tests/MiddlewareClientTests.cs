@@ -13,7 +13,7 @@ namespace KioskTests
 {
     /// <summary>
     /// The stand-in services (stubs/KioskServices) the tests share, and KioskWebServiceClient's
-    /// refusal without a kiosk name (the middleware job itself runs in KioskClassesTests).
+    /// refusal without a kiosk name (the middleware worker itself runs in KioskClassesTests).
     /// </summary>
     public class MiddlewareClientTests : IDisposable
     {

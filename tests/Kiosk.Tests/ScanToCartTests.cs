@@ -11,7 +11,7 @@ using MiddlewareBarcode = KioskMiddleware.Database.ProductBarcode;
 namespace KioskTests
 {
     /// <summary>
-    /// The library steps of the kiosk's scan-to-cart job: products pulled from the middleware are
+    /// The library steps of the kiosk's scan to cart: products pulled from the middleware are
     /// what the kiosk loads (KioskProductPlanogramHelper, run by TimerDone), a barcode is looked up
     /// among them, and the sensor board reports the shut-down areas that
     /// MainWindow.Scanner_BarcodeScanned refuses products from.

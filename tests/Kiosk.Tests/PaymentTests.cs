@@ -16,14 +16,14 @@ using Xunit;
 namespace KioskTests
 {
     /// <summary>
-    /// The payment jobs through USATCreditHandler as the kiosk joins it: DBDataLayerV2Wrapper as
+    /// The payments through USATCreditHandler as the kiosk joins it: DBDataLayerV2Wrapper as
     /// service manager and offline store, MagTekMagnePrintScanner on the card-reader stand-in (a
     /// socat pseudo-terminal), and the card-payment stand-in (stubs/KioskServices) reached through
     /// the Financial_Login row, written as the setup program writes it. Token calls read USAT.config
     /// from the working directory, written here with the project's own SaveToFile.
     /// </summary>
     [Collection(TestDatabase.Collection)]
-    public class PaymentJobsTests : IDisposable
+    public class PaymentTests : IDisposable
     {
         private const string Credit = ";4111111111111111=25121010000000000000?";
         private const string Declined = ";4000000000000002=25121010000000000000?";
