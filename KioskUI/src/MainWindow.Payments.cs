@@ -1015,9 +1015,8 @@ namespace KioskUI
             {
                 InactivityTimer.Stop();
                 // Stopping and restarting restarts the interval from now, so a tick can't land
-                // just after the counter is zeroed. The interval is 1 day, 0 hours, 0 minutes and
-                // 0 seconds by the TimeSpan(days, hours, minutes, seconds, ms) overload, so it
-                // counts days, not hours.
+                // just after the counter is zeroed. The interval is 0 days, 1 hour by the
+                // TimeSpan(days, hours, minutes, seconds, ms) overload, as set at start.
                 InactivityTimer.Interval = new TimeSpan(0, 1, 0, 0, 0);
                 InactivityTimer.Start();
             }
