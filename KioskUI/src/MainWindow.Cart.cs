@@ -124,8 +124,8 @@ namespace KioskUI
                 creditHandler.AuthAmount = cost;
                 // Kiosk fee amount + Kiosk fee tax amount
                 creditHandler.AuthFee = KioskFeeApplied ? KioskFee + KioskFeeTax : 0;
-                // The reader is switched to AUTH only while the cart holds at least one item. An
-                // empty cart always sends it back to WAITING, so it is never authorised for zero.
+                // The reader is switched to AUTHORIZE only while the cart holds at least one item. An
+                // empty cart always sends it back to IDLE, so it is never authorised for zero.
                 creditHandler.Mode = OperationMode.AUTHORIZE;
             }
             else

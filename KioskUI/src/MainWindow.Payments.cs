@@ -562,7 +562,7 @@ namespace KioskUI
         {
             if (creditHandler.Mode == OperationMode.REPLENISH)
             {
-                // SuccessfulAfterOfflineMax counts as a completed refill. A sale row is written
+                // RES_OK counts as a completed refill. A sale row is written
                 // only for credit-card refills, while the mode is reset for every type.
                 if (e.ReturnCode == FinancialResult.RES_APPROVED || e.ReturnCode == FinancialResult.RES_OK)
                 {
@@ -800,18 +800,18 @@ namespace KioskUI
                 creditHandler.creditFinalizePayment(sales, 0.0);
             }
 
-            StringBuilder stringy = new StringBuilder();
-            stringy.Append(string.Format("Total Sale: {0:C} ", KioskFeeApplied ? GrandTotalWithKioskFee : GrandTotal));
+            StringBuilder saleSummary = new StringBuilder();
+            saleSummary.Append(string.Format("Total Sale: {0:C} ", KioskFeeApplied ? GrandTotalWithKioskFee : GrandTotal));
             foreach (SalesItem item in sales.Products)
             {
-                stringy.Append(string.Format("{0} | Total Charged: {1:C} | Price: {2:C} | Tax: {3:C} | TaxRate: {4:P} | Quantity: {5} ", item.Description, item.TotalSale, item.UnitPrice, item.UnitTax, item.UnitTaxRate, item.Quantity));
+                saleSummary.Append(string.Format("{0} | Total Charged: {1:C} | Price: {2:C} | Tax: {3:C} | TaxRate: {4:P} | Quantity: {5} ", item.Description, item.TotalSale, item.UnitPrice, item.UnitTax, item.UnitTaxRate, item.Quantity));
             }
             if (KioskFeeApplied)
             {
-                stringy.Append(string.Format(" Total Kiosk Fee (w/Tax): {0:C}", CurrencyUtilities.CentsToDollars(KioskFee + KioskFeeTax)));
+                saleSummary.Append(string.Format(" Total Kiosk Fee (w/Tax): {0:C}", CurrencyUtilities.CentsToDollars(KioskFee + KioskFeeTax)));
             }
 
-            logger.Info(stringy.ToString());
+            logger.Info(saleSummary.ToString());
 
             PlaySound(new SoundPlayArgs(Sound.THANK_YOU));
             Application.Current.Dispatcher.Invoke(() =>

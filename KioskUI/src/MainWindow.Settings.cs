@@ -342,7 +342,7 @@ namespace KioskUI
                 option_defaults.Add(new Option((int)Options.RECEIPT_TIMEOUT, "RECEIPT_TIMEOUT", "30")); //30 seconds receipt_displayed_timeout 
                 option_defaults.Add(new Option((int)Options.RECEIPT_EMAIL, "RECEIPT_EMAIL", "kioskreceipt@company.com")); //Default email for sending receipts
                 option_defaults.Add(new Option((int)Options.ALERT_EMAIL, "ALERT_EMAIL", "NOT SET"));
-                option_defaults.Add(new Option((int)Options.ALERT_INTERVAL, "ALERT_INTERVAL", "10")); //Alert interval is 10 minutes
+                option_defaults.Add(new Option((int)Options.ALERT_INTERVAL, "ALERT_INTERVAL", "10")); //Alert interval Value 10 (7 days)
                 option_defaults.Add(new Option((int)Options.KIOSK_NAME, "KIOSK_NAME", "NOT SET")); //Kiosk name to be registered on FMDB
                 option_defaults.Add(new Option((int)Options.KIOSK_LOCATION, "KIOSK_LOCATION", "NOT SET")); //Location of the kiosk to be registered on FMDB
                 option_defaults.Add(new Option((int)Options.POG_UPDATE_INTERVAL, "POG_UPDATE_INTERVAL", "6")); //6 hours interval 

@@ -288,17 +288,17 @@ namespace KioskUI
                         // Return code 1 means the account already exists, so registration will
                         // attach another card; any other code, including an error code, is treated
                         // as a new user to be created.
-                        string isnewCard = response.returnCode == 1 ? "existing" : "new";
+                        string accountKind = response.returnCode == 1 ? "existing" : "new";
 
                         LoyaltyIsNewUser = (response.returnCode == 1 ? false : true);
 
                         if (LoyaltyCardEmail.Length > 1)
                         {
-                            logger.Info("Loyalty lookup is {0} account, Return Code: {1} : {2}, Email:{3}", isnewCard, response.returnCode, response.returnMessage, LoyaltyCardEmail);
+                            logger.Info("Loyalty lookup is {0} account, Return Code: {1} : {2}, Email:{3}", accountKind, response.returnCode, response.returnMessage, LoyaltyCardEmail);
                         }
                         else
                         {
-                            logger.Info("Loyalty lookkup is {0} account, Return Code: {1} : {2}, Phone:{3}", isnewCard, response.returnCode, response.returnMessage, LoyaltyCardCell);
+                            logger.Info("Loyalty lookkup is {0} account, Return Code: {1} : {2}, Phone:{3}", accountKind, response.returnCode, response.returnMessage, LoyaltyCardCell);
                         }
 
                         // The confirmation screen is shown before the wait window closes, so the
@@ -375,7 +375,7 @@ namespace KioskUI
             if (sender.GetType() == typeof(TransactionCanceled))
             {
                 // In cash refill mode the credit handler mode is left as it is; only the non-cash
-                // branch resets it to Void.
+                // branch resets it to RESET_STATE.
                 if (CashRefillMode)
                 {
                     // We were in cash mode

@@ -233,8 +233,8 @@ namespace KioskUI
 					CurrentDisplayMode = DisplayMode.LOYALTY_REFILL;
 					break;
 				case WindowOperationArgs.Operations.LOYALTY_PAYMENT:
-					// The handler mode is switched to card lookup before the loyalty card is
-					// attached, so the card is set under lookup mode.
+					// The handler mode is switched to replenish before the loyalty card is
+					// attached, so the card is set under replenish mode.
 					creditHandler.Mode = OperationMode.REPLENISH;
 					creditHandler.setLoyaltyCard(new LoyaltyCard(CurrentConsumerID, CurrentCardID));
 					loyaltyPaymentWindow.Show();
@@ -367,7 +367,7 @@ namespace KioskUI
 			foreach (Window window in Application.Current.Windows)
 			{
 				if (!hideList.Contains(window) && window.GetType() != this.GetType())
-					(window as Window).Hide();
+					window.Hide();
 			}
 			// The home flag follows whether the saved target is the main window. Reaching the main
 			// window also ends the setup-page state. If the list is empty, both flags keep their
@@ -633,7 +633,7 @@ namespace KioskUI
 		{
 			ResetGlobalTimer();
             // A declined card sends the shopper to the loyalty request screen, which sets the
-            // handler to card lookup.
+            // handler to replenish.
             showWindow(new WindowOperationArgs(WindowOperationArgs.Operations.LOYALTY_REQUEST));
         }
 

@@ -648,7 +648,7 @@ namespace KioskUI
             Carriers.Add(new CellPhoneCarrier(60, "Virgin Mobile Canada"));
             Carriers.Add(new CellPhoneCarrier(61, "West Central Wireless"));
             Carriers.Add(new CellPhoneCarrier(62, "Western Wireless"));
-            // Ordinal by name through string.CompareTo, which is culture-sensitive. With these
+            // Sorted by name through string.CompareTo, which is culture-sensitive. With these
             // names, "AT&T" lands after "ACS Wireless" and "Alltel".
             Carriers.Sort(delegate(CellPhoneCarrier a, CellPhoneCarrier b)
             {
