@@ -463,7 +463,7 @@ namespace KioskUI
                 {
                     // On success the inserted cash becomes the selected loyalty amount so the
                     // funds screen shows it.
-                    LoyaltySelected = InsertedCashAmount;
+                    LoyaltySelected = insertedCashAmount;
 
                     DisableValidator();
 
