@@ -25,7 +25,7 @@ namespace KioskUI
 
         private LogDetailView logDetailPopup;
         /// <summary>
-        /// Holds the page from the last query. PopulateLogs reads it only after DoDBStuff has set
+        /// Holds the page from the last query. PopulateLogs reads it only after LoadLogPage has set
         /// DBDone.
         /// </summary>
         private List<DBDataLayerV2.Log> logList = new List<DBDataLayerV2.Log>();
@@ -104,7 +104,7 @@ namespace KioskUI
         {
             if (TickCount == 1)
             {
-                DoDBStuff();
+                LoadLogPage();
             }
             if (TickCount >= (1))   // Do DB stuff after onscreen for a sec.
             {
@@ -152,7 +152,7 @@ namespace KioskUI
         /// Runs on the UI thread inside the timer tick, so the screen does not respond until the
         /// database returns.
         /// </summary>
-        private void DoDBStuff()
+        private void LoadLogPage()
         {
             using (var db = new DatabaseDataAccessV2())
             {
@@ -213,7 +213,7 @@ namespace KioskUI
                         }
                         break;
                 }
-                TotalRecords = (int)log.TotalRecords;
+                TotalRecords = log.TotalRecords;
                 // Shows the Previous and Next buttons for the current page.
                 if (TotalRecords > MAX_RECORDS)
                 {
@@ -277,7 +277,7 @@ namespace KioskUI
                     {
                         note = log.Note;
                     }
-                    rec = new SearchResultControl.LogRecord((int)log.Id, log.LogLevel, log.LogType, log.EventLevel, log.Timestamp, log.Message, note);
+                    rec = new SearchResultControl.LogRecord(log.Id, log.LogLevel, log.LogType, log.EventLevel, log.Timestamp, log.Message, note);
                     rec.ViewMore += new EventHandler<int>(ViewMoreSelected);
                     // Rows with an empty LogLevel get a control but are not added, so a page can
                     // show fewer than MAX_RECORDS rows.

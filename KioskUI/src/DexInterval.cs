@@ -20,7 +20,7 @@ namespace KioskUI
 		/// <summary>
 		/// The divisor converts ticks into seconds.
 		/// </summary>
-		private long Divisor = 10000000L;
+		private long Divisor = TimeSpan.TicksPerSecond;
 
 		#endregion Properties
 

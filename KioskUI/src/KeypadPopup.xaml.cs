@@ -109,25 +109,25 @@ namespace KioskUI
         {
             int num;
             // 3 is used only for a mode not in the switch below.
-            int maxize = 3;
+            int maxDigits = 3;
             int nums = 0;
 
             switch (Mode)
             {
                 case KeypadMode.CELL_NUMBER:
-                    maxize = 10;
+                    maxDigits = 10;
                     break;
 
                 case KeypadMode.LOYALTY_CARD:
-                    maxize = 19;
+                    maxDigits = 19;
                     break;
 
                 case KeypadMode.SECURITY_CODE:
-                    maxize = 4;
+                    maxDigits = 4;
                     break;
 
                 case KeypadMode.MONEY:
-                    maxize = 5;
+                    maxDigits = 5;
                     break;
             }
 
@@ -146,7 +146,7 @@ namespace KioskUI
                 {
                     CurrentValue += c.ToString();
                     nums++;
-                    if (nums >= maxize) break;
+                    if (nums >= maxDigits) break;
                 }
             }
             
@@ -157,7 +157,7 @@ namespace KioskUI
 
             if (Mode != KeypadMode.MONEY)
             {
-                if (CurrentValue.Length >= maxize)
+                if (CurrentValue.Length >= maxDigits)
                     btnNext.IsEnabled = true;
                 else
                     btnNext.IsEnabled = false;
@@ -185,7 +185,7 @@ namespace KioskUI
             // Empty input yields an empty string.
             if (value.Length > 0)
             {
-                // Format the phone number with '-' after the third and sixth character
+                // Format the phone number with ') ' after the third and '-' after the sixth character
                 char[] charProc = value.ToCharArray();
                 for (int i = 0; i < value.Length; i++)
                 {

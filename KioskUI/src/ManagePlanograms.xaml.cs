@@ -52,7 +52,7 @@ namespace KioskUI
                     PlanogramProduct prod = new PlanogramProduct(product.Name, product.AreaID, product.Price, product.Tax);
                     plans.Add(prod);
                 }
-                // Sorting is ordinal by culture-sensitive CompareTo on the name, so a product with
+                // Sorting uses culture-sensitive CompareTo on the name, so a product with
                 // a null name would throw here.
                 plans.Sort(delegate (PlanogramProduct a, PlanogramProduct b)
                 {

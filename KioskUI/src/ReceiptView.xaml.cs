@@ -102,7 +102,7 @@ namespace KioskUI
 
             // This is the highest tax rate among the cart items, and the kiosk fee is taxed at
             // that rate. An empty cart gives 0, so the fee is untaxed.
-            double taxAmount = winMain.CurrentShoppingCart.Select(x => x.CartItem.TaxRate).OrderByDescending(x => x).Select(x => x).FirstOrDefault();
+            double taxRate = winMain.CurrentShoppingCart.Select(x => x.CartItem.TaxRate).OrderByDescending(x => x).Select(x => x).FirstOrDefault();
             double localRunningTotal;
             double kioskFeeAmount;
 
@@ -111,7 +111,7 @@ namespace KioskUI
 
             // Fee tax is rounded to whole cents, with halves rounded away from zero, and stored as
             // integer cents. Example: 1.50 * 0.08 = 0.12, stored as 12.
-            winMain.KioskFeeTax = (int)System.Math.Round(System.Math.Round(kioskFeeAmount * taxAmount, 2, MidpointRounding.AwayFromZero) * 100);
+            winMain.KioskFeeTax = (int)System.Math.Round(System.Math.Round(kioskFeeAmount * taxRate, 2, MidpointRounding.AwayFromZero) * 100);
             // The fee tax is added back as dollars, so the Tax line includes it.
             taxTotal += winMain.KioskFeeTax / 100.0;
 

@@ -195,7 +195,7 @@ namespace KioskUI
                     LoadFPView(LookupFingerprint(CurrentFingerprintID));
                     break;
                 case FingerPrintAction.NEXT:    //Zipcode entered next
-                    // TOKEN_GENERATION must be set before the card wait view appears, so the next
+                    // REGISTER_TOKEN must be set before the card wait view appears, so the next
                     // card swipe is read as a token request and raises RegisterTokenReady.
                     zipcode = e.Zipcode;
                     creditHandler.Mode = OperationMode.REGISTER_TOKEN;

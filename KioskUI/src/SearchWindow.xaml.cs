@@ -157,13 +157,13 @@ namespace KioskUI
 
 				// Products with AreaId 0 never match a reading. They, and any product whose area
 				// has no reading, are shown as selectable.
-				TemperatureReading planogramProductType = tempReadings.Where(x => product.AreaId != 0 && x.AreaId == product.AreaId).FirstOrDefault();
+				TemperatureReading areaReading = tempReadings.Where(x => product.AreaId != 0 && x.AreaId == product.AreaId).FirstOrDefault();
 
 				// If the product found has a Temp reading then the system is using sensorboard before processing it adjust the display accordingly
-				if (planogramProductType != null)
+				if (areaReading != null)
 				{
 					// If this is a shutdown type area then no next step is shown.
-					if (planogramProductType.IsShutdown)
+					if (areaReading.IsShutdown)
 					{
 						spResults.Children.Add(new SearchResultControl.SearchResultPopup(product.Product.Name, product.Product.ID, product.Product.Barcodes, product.Price, false));
 					}
@@ -208,17 +208,17 @@ namespace KioskUI
                 if (result.ProductCount > 0)
                 {
                     KioskUI.Types.KioskPlanogramProduct planProd = this.winMain.Products.Where(y => y.Product.ID == result.ProductID).FirstOrDefault();
-                    KioskUI.Types.ShoppingListItem thing = this.winMain.CurrentShoppingCart.Where(r => r.CartItem.Product.ID == planProd.Product.ID).FirstOrDefault();
+                    KioskUI.Types.ShoppingListItem cartItem = this.winMain.CurrentShoppingCart.Where(r => r.CartItem.Product.ID == planProd.Product.ID).FirstOrDefault();
 
                     // A product not yet in the cart is added with the chosen count.
                     KioskUI.Types.ShoppingListItem newItem = new KioskUI.Types.ShoppingListItem(result.ProductCount, planProd);
-                    if (thing == null)
+                    if (cartItem == null)
                     {
                         this.winMain.addItemToCart(newItem);
                     }
-                    else if (thing.Quantity < this.winMain.MaxDuplicatesInCart)
+                    else if (cartItem.Quantity < this.winMain.MaxDuplicatesInCart)
                     {
-                        thing.setNewQuantity(Math.Min(thing.Quantity + newItem.Quantity, this.winMain.MaxDuplicatesInCart));
+                        cartItem.setNewQuantity(Math.Min(cartItem.Quantity + newItem.Quantity, this.winMain.MaxDuplicatesInCart));
                     }
                 }
             }

@@ -49,10 +49,10 @@ namespace KioskUI
             int leftMargin = 0;
             int topMargin = 0;
 
-            // x is the fixed vertical position, so every digit is drawn on the same line.
-            int x = 10;
+            // y is the fixed vertical position, so every digit is drawn on the same line.
+            int y = 10;
             // Horizontal step between digits, in printer units.
-            int oy = 7;
+            int step = 7;
 
             // New instance to manipulate page size etc.
             System.Drawing.Printing.PaperSize p = new System.Drawing.Printing.PaperSize("ThermalPrinter", 520, 10000);
@@ -73,7 +73,7 @@ namespace KioskUI
 
                 int i = 0;
 
-                x = 10;
+                y = 10;
 
                 // Draws 100 digits along one line at 0, 7, 14 ... 693 across, to check print width
                 // and alignment.
@@ -91,9 +91,9 @@ namespace KioskUI
                         s = i.ToString();
                     }
 
-                    e.Graphics.DrawString(s, drawFont, System.Drawing.Brushes.Black, leftMargin + i, topMargin + x, drawFormat);
+                    e.Graphics.DrawString(s, drawFont, System.Drawing.Brushes.Black, leftMargin + i, topMargin + y, drawFormat);
 
-                    i += oy;
+                    i += step;
                 }
             }
         }
