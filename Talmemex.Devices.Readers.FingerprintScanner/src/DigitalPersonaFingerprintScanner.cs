@@ -264,7 +264,7 @@ namespace Talmemex.Devices.Readers.FingerprintScanner
         }
 
         /// <summary>
-        /// Get previous capture in serialized xml format
+        /// Get most recent capture in serialized xml format
         /// </summary>
         /// <returns>string of xml serialized data</returns>
         public string GetSerializedFmd()

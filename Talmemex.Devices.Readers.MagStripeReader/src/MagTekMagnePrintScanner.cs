@@ -179,7 +179,7 @@ namespace Talmemex.Devices.Readers.MagStripeReader
             string rawData = cardData.getTrack2().ToUpper();
 
             // Key serial number
-            string readerid = cardData.getKSN().ToUpper();
+            string ksn = cardData.getKSN().ToUpper();
 
 
             // Unencrypted length is the masked track length, and zero means the reader raised a
@@ -209,7 +209,7 @@ namespace Talmemex.Devices.Readers.MagStripeReader
             if (regMask.IsMatch(masked))
             {
 
-                MagStripeReaderEventArgs args = new MagStripeReaderEventArgs(rawData, readerid, count, rawdatatimestampUTC, masked, CardType.UNKNOWN);
+                MagStripeReaderEventArgs args = new MagStripeReaderEventArgs(rawData, ksn, count, rawdatatimestampUTC, masked, CardType.UNKNOWN);
 
                 
                 OnMagstripeScanned(args);

@@ -346,7 +346,7 @@ namespace Talmemex.FinancialManagement
 
         private void SetBillValueEnables(bool[] valueEnables)
         {
-            string t1 = "Bill Values: ";
+            string billValues = "Bill Values: ";
             Bill[] list = validator.BillTypes;
             // An empty array skips the size check and the loop, and is still sent to the device.
             if (valueEnables.Any() && list.Count() != valueEnables.Count())
@@ -357,11 +357,11 @@ namespace Talmemex.FinancialManagement
             for (int i = 0; i < valueEnables.Count();++ i )
             {
                 // The null-conditional handles null entries in the device bill list.
-                t1 += $"${list[i]?.Value}:{valueEnables[i]} ";
+                billValues += $"${list[i]?.Value}:{valueEnables[i]} ";
             }
             
 
-            logger.Info(string.Format("{0} Setting allowed bill values to: {1}", deviceName, t1));
+            logger.Info(string.Format("{0} Setting allowed bill values to: {1}", deviceName, billValues));
             validator.SetBillValueEnables(ref valueEnables);
         }
 

@@ -191,7 +191,7 @@ namespace Talmemex.FinancialManagement
                 _mode = value;
                 
                 // Set after the cancel is queued so the next mode change does not cancel the same
-                // ID again. An authorization that is not approved sets this back to false.
+                // ID again. An approved authorization sets this back to false.
                 transactionResolved = true;
             }
         }
@@ -392,7 +392,7 @@ namespace Talmemex.FinancialManagement
                 if (parts.Length == 0) return;
                 string transIDs = parts[parts.Length - 1];
                 //strip off the '!' in the string and the trailing '. ' which is also in there for some reason
-                transId = Int64.Parse(transIDs.Substring(1, transIDs.Length - (transIDs[transIDs.Length - 1] == '\n' ? (int)4 : (int)2)));
+                transId = Int64.Parse(transIDs.Substring(1, transIDs.Length - (transIDs[transIDs.Length - 1] == '\n' ? 4 : 2)));
                 // A parsed value of 0 is ignored, so swipeTransactionID is never reset to 1 from
                 // an empty or zeroed reply.
                 if (transId == 0)
@@ -865,10 +865,9 @@ namespace Talmemex.FinancialManagement
 
                 #region Success (partial or otherwise)
                 CardType to;
-                // The provider's return code 2 sets notApproved, and the method returns that flag.
-                // Callers must read the return value as notApproved, not as "succeeded". The
-                // comparison is against the raw code, not a FinancialResult name.
-                bool notApproved = (response.@return.returnCode == 2);
+                // The provider's return code 2 (RES_APPROVED) sets approved, and the method returns
+                // that flag. The comparison is against the raw code, not a FinancialResult name.
+                bool approved = (response.@return.returnCode == 2);
                 logger.Info("Authorize Credit ID:{0} for {1:C} balance {2:C}, Response from USAT {3}({4}) : {5}", swipeTransactionID, CurrencyUtilities.CentsToDollars(amount), CurrencyUtilities.CentsToDollars((int)card.Balance), response.@return.returnCode, ((FinancialResult)response.@return.returnCode).ToString(), response.@return.returnMessage);
 
 
@@ -879,9 +878,9 @@ namespace Talmemex.FinancialManagement
                     cancelTransaction(request.tranId);
                 }
 
-                // A response that is not approved leaves the transaction unresolved, so the next
-                // Mode change sends a cancel for swipeTransactionID.
-                transactionResolved = !notApproved;
+                // An approved response leaves the transaction unresolved until the sale settles, so
+                // the next Mode change sends a cancel for swipeTransactionID.
+                transactionResolved = !approved;
 
                 // The card type here comes from the provider's reply, not from the local prefix
                 // check. Only the exact string "MORE Prepaid" maps to Loyalty.
@@ -890,7 +889,7 @@ namespace Talmemex.FinancialManagement
                 else
                     to = CardType.CREDIT_DEBIT;
                 onCardAuthorizationCompleteCompleted(new FinancialTransactionEventArgs(swipeTransactionID, amount, (FinancialResult)(response.@return.returnCode), null, TransactionType.Credit, to, true));
-                return notApproved;
+                return approved;
                 #endregion
             }
         }
@@ -1063,8 +1062,8 @@ namespace Talmemex.FinancialManagement
                     usatcreds.Username, // username
                     usatcreds.Password, // password
                     usatcreds.Serial,   // device serial
-                    0,                   // transaction ID
-                    2,                   // protocol version
+                    0,                   // update status
+                    protocolVersion,     // protocol version
                     string.Empty,        // optional field List(String)
                     string.Empty,
                     string.Empty);
@@ -1091,7 +1090,7 @@ namespace Talmemex.FinancialManagement
         {
             processUpdatesResponse eresp = null;
             if (devSerial.Length < 5) return;
-            processUpdatesRequest request = new processUpdatesRequest(username, password, devSerial, 0, 2, "", "", "");
+            processUpdatesRequest request = new processUpdatesRequest(username, password, devSerial, 0, protocolVersion, "", "", "");
             try
             {
                 eresp = ePortConnect.processUpdates(request);
@@ -1444,7 +1443,7 @@ namespace Talmemex.FinancialManagement
         /// <summary>
         /// Returns card details and sets _callAuth. Cards without the loyalty prefix are never sent
         /// to the provider; they come back as Credit with the current online flag. On any failure
-        /// it returns a placeholder with IDs 0 and the type Loyalty or Known, chosen by prefix, and
+        /// it returns a placeholder with IDs 0 and the type Loyalty or NA, chosen by prefix, and
         /// it never throws for network errors.
         /// </summary>
         private CardInfo getConsumerInfo(CardSwipeData data)
@@ -1531,7 +1530,7 @@ namespace Talmemex.FinancialManagement
                 consumerAttributes tmp = parseAttributes(response.@return.attributes);
 
                 CardType ct1;
-                // An empty card type string maps to Bad, and an unmatched type maps to Credit.
+                // An empty card type string maps to ERROR, and an unmatched type maps to Credit.
                 // Because of this, a type the provider introduces later is treated as a credit
                 // card.
                 switch (response.@return.cardType)
@@ -1607,7 +1606,7 @@ namespace Talmemex.FinancialManagement
                             }
                         },ct);
 
-                    if (!service.Wait(TimeSpan.FromSeconds(10)))
+                    if (!service.Wait(TimeSpan.FromSeconds(timeoutSeconds)))
                     {
                         ts.Cancel();
                         throw new CommunicationException("Add Credit request to payment provider timed out");
@@ -1798,7 +1797,7 @@ namespace Talmemex.FinancialManagement
                                 }
                             },ct);
 
-                        if (!service.Wait(TimeSpan.FromSeconds(10)))
+                        if (!service.Wait(TimeSpan.FromSeconds(timeoutSeconds)))
                         {
                             ts.Cancel();
                             throw new CommunicationException("Add Credit Cash Token request to payment provider timed out");
@@ -2582,7 +2581,7 @@ namespace Talmemex.FinancialManagement
 
         /// <summary>
         /// Token version of runOfflineLoyaltyRefills. A lookup that returns null skips the item,
-        /// but transID is still advanced by the loop's continue path. The card ID is parsed as int
+        /// and its continue also skips advancing transID. The card ID is parsed as int
         /// here, and a value past int range throws into the catch below.
         /// </summary>
         public long runOfflineLoyaltyTokenRefills(long transID)
