@@ -1668,9 +1668,9 @@ namespace DBDataLayerV2
             {
                 using (EvtaVanDBContextV2 db = new EvtaVanDBContextV2())
                 {
-                    var fpID = db.tblFingerPrints.Where(x => x.FingerPrintID == printID).FirstOrDefault();
+                    var fpRec = db.tblFingerPrints.Where(x => x.FingerPrintID == printID).FirstOrDefault();
 
-                    if (fpID == null)
+                    if (fpRec == null)
                     {
                         return;
                     }
@@ -1679,7 +1679,7 @@ namespace DBDataLayerV2
                     DateTime time = DateTime.Now;
 
                     //If token exists
-                    var tokExist = fpID.RegisteredCards.Where(x => x.CardID == cardID).FirstOrDefault();
+                    var tokExist = fpRec.RegisteredCards.Where(x => x.CardID == cardID).FirstOrDefault();
 
                     //Update
                     if (tokExist != null)
@@ -1695,7 +1695,7 @@ namespace DBDataLayerV2
                             CardID = cardID,
                             Token = token,
                             MaskedData = masked,
-                            FingerPrint = fpID,
+                            FingerPrint = fpRec,
                             LastUsed = time,
                             CreationDate = time,
                             ConsumerID = consumerID

@@ -32,9 +32,9 @@ namespace KioskConfigurationUtility
             this.dbSerial.Content = string.Format("API Serial: {0}", _comp.DeviceSerial);
             try
             {
-                var stat = _comp.PollDeviceForID();
-                this.hwSerial.Content = string.Format("Device Serial: {0}", stat);
-                this.EnteredSerial.Text = string.Format("{0}{1}{2}", _hw.Prefix, stat, _hw.Suffix);
+                var polledSerial = _comp.PollDeviceForID();
+                this.hwSerial.Content = string.Format("Device Serial: {0}", polledSerial);
+                this.EnteredSerial.Text = string.Format("{0}{1}{2}", _hw.Prefix, polledSerial, _hw.Suffix);
             }
             catch
             {

@@ -147,7 +147,7 @@ namespace KioskConfigurationUtility
 
             // Financial Service Credentials -------------------------------------------------------------
             string kioskServiceName = "Financial_Login";
-            KioskCredential[] hwcred = new KioskCredential[]
+            KioskCredential[] serviceCreds = new KioskCredential[]
             {
             new KioskCredential("<PRODUCTION_USERNAME>", "<PRODUCTION_PASSWORD>", kioskServiceName, 1, "https://ec.usatech.com:9443/soap/ec2", string.Empty, "USAT Production"),
             new KioskCredential("<TESTING_USERNAME>", "<TESTING_PASSWORD>", kioskServiceName, 1, "https://ec-ecc.usatech.com:9443/soap/ec2", "-----BEGIN CERTIFICATE-----\r\nMIIDojCCAoqgAwIBAgIQepBTtxKxT65DpcZaiQDcvTANBgkqhkiG9w0BAQUFADBRMRMwEQYKCZIm\r\niZPyLGQBGRYDY29tMRcwFQYKCZImiZPyLGQBGRYHdXNhdGVjaDEhMB8GA1UEAxMYVVNBIFRlY2hu\r\nb2xvZ2llcyBSb290IENBMB4XDTA2MDMxNjE2MTkzNloXDTE3MDcxMTE4MTAxNlowUTETMBEGCgmS\r\nJomT8ixkARkWA2NvbTEXMBUGCgmSJomT8ixkARkWB3VzYXRlY2gxITAfBgNVBAMTGFVTQSBUZWNo\r\nbm9sb2dpZXMgUm9vdCBDQTCCASIwDQYJKoZIhvcNAQEBBQADggEPADCCAQoCggEBAM1WEv7grG1o\r\njsio0Icxj8CdccJI//yddiNkXlUyiDFpvSdybYZeRfRP59xZFDKoHM4qx969JRTKtUQWEGbyKmQg\r\nnhwt5bgvcRKTvKIFtq/85CMdFZaq3D3hC0J23Hn/oEvenhAlU1FqCIN4w3BnB4tJdt0sH8H3PvUy\r\nTNnou3zksHtVp8ckPpwsxflfgGnL+oFO73GbR75U4oWFeJpqAQOyxY6nSRwRUJVl38nVCSY+stWN\r\nLBaDSNyAkS3ET/DaCVs5Achdn/2SqUMRivvoFfw+X94qkEF1nO6VJk3G1iEW6V3miVb1u55NPgym\r\nH8VeMtl3VDyT+7Ag5UUljezvJjMCAwEAAaN2MHQwCwYDVR0PBAQDAgGGMA8GA1UdEwEB/wQFMAMB\r\nAf8wHQYDVR0OBBYEFHFcjBLouqY0D123BXyDH0x0pNI0MBAGCSsGAQQBgjcVAQQDAgEBMCMGCSsG\r\nAQQBgjcVAgQWBBT506SXvi+Xim99ueBu28+KJuDdVzANBgkqhkiG9w0BAQUFAAOCAQEACtM5tpG4\r\nL4U2CfH5oEEpKDXo8gZGNwt98SRWzBYaq+SgMihlA21x5Kj8giSiYrBNY5P37cdH1nhizx6lZdNo\r\n43LG3mAPMGz0PNpGmJ7vuCioQqaWwbvb8R/o8BPDSxgWDNpiA2bwDL+z1J3/TbKmA090jqVnaXBH\r\nzRa08OxJ0J40FMHfl2Tos5kCDT7e0XzTf/mkkN6+7cjKQcwe2yO/+AKGcRleBGE/8kPp0NS0XxHJ\r\nGByi9CiZZqJf2oQrDR/cRHD/0xnhP+g7OCV5XZnGwnhTOlDOIpJdySZwN5RtBYH/Bb0hw6Mfev8J\r\nQp0VszwpugD4yJ4+qGQD4nhw8q731g==\r\n-----END CERTIFICATE-----", "USAT Testing"),
@@ -155,7 +155,7 @@ namespace KioskConfigurationUtility
             };
 
             this.servCredBoxes.Add(this.cmboFinancial);
-            cmboFinancial.ItemsSource = hwcred;
+            cmboFinancial.ItemsSource = serviceCreds;
             cmboFinancial.SelectedValuePath = "Endpoint";
             // Matched by Endpoint, so an empty stored endpoint selects the Mock Credit Handler
             // entry.
@@ -167,14 +167,14 @@ namespace KioskConfigurationUtility
             
             // Loyalty Service Credentials ---------------------------------------------------------------
             kioskServiceName = "Loyalty_Login";
-            hwcred = new KioskCredential[]
+            serviceCreds = new KioskCredential[]
             {
                 new KioskCredential(string.Empty, string.Empty, kioskServiceName, 1, "https://getmore.usatech.com/soap/ps", string.Empty, "USAT Production"),
                 new KioskCredential(string.Empty, string.Empty, kioskServiceName, 1, "https://getmore-ecc.usatech.com/soap/ps", string.Empty, "USAT Testing")
             };
 
             this.servCredBoxes.Add(this.cmboLoyalty);
-            cmboLoyalty.ItemsSource = hwcred;
+            cmboLoyalty.ItemsSource = serviceCreds;
             cmboLoyalty.SelectedValuePath = "Endpoint";
             this.cmboLoyalty.SelectedValue = Access.GetServiceEndpoint(kioskServiceName);
             if (cmboLoyalty.SelectedValue == null)
@@ -394,9 +394,9 @@ namespace KioskConfigurationUtility
                         hw.DBExcludeTerm);
                 }
 
-                Access.AddOptionData("CloseOnHome", "False", 102);
+                Access.AddOptionData("CloseOnHome", "False", (int)DBLayerV2Utilities.OptionTableIDs.OptionID.CloseOnHome);
                 // Temperature Sensor Defaults
-                Access.AddOptionData("TempSensorOffset1", "100", 103);
+                Access.AddOptionData("TempSensorOffset1", "100", (int)DBLayerV2Utilities.OptionTableIDs.OptionID.TempSensorOffset1);
                 Access.AddOptionData("DeviceID", txtKioskID.Text, (int)DBLayerV2Utilities.OptionTableIDs.OptionID.DeviceID);
 
                 this.btnSave.Content = "Save and Exit";

@@ -23,8 +23,8 @@ namespace SeltaDor
         public static int DollarsToCents(this double dollars)
         {
             // The cent count is rounded, not truncated, so a double such as 0.29 (stored as
-            // 0.28999...) still gives 29; midpoints round away from zero, so 1.005 gives 101 and
-            // -1.005 gives -101.
+            // 0.28999...) still gives 29; midpoints round away from zero, so 1.125 gives 113 and
+            // -1.125 gives -113.
             return (int)Math.Round((100.0 * dollars), MidpointRounding.AwayFromZero);
         }
         /// <summary>

@@ -47,7 +47,7 @@ namespace SeltaDor
         /// </summary>
         public int PriceInCents
         {
-            // Cents come from Price through DollarsToCents, so 1.255 dollars gives 126 cents.
+            // Cents come from Price through DollarsToCents, so 1.125 dollars gives 113 cents.
             get { return CurrencyUtilities.DollarsToCents(Price); }
         }
         /// <summary>

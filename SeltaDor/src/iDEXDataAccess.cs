@@ -39,7 +39,7 @@ namespace SeltaDor
         /// <returns></returns>
         bool AddDEXEvent(string type, DateTime time, int machid);
         /// <summary>
-        /// Gets the total number of cash sales for a specified machine since the specified date
+        /// Gets the total value of cash sales for a specified machine since the specified date
         /// </summary>
         /// <param name="machID"></param>
         /// <param name="since"></param>
@@ -53,7 +53,7 @@ namespace SeltaDor
         /// <returns></returns>
         int getCashSales(string machID, DateTime since);
         /// <summary>
-        /// Gets the total number of cashless sales for a specified machine since the specified date
+        /// Gets the total value of cashless sales for a specified machine since the specified date
         /// </summary>
         /// <param name="machID"></param>
         /// <param name="since"></param>
@@ -86,7 +86,7 @@ namespace SeltaDor
         /// <returns></returns>
         int getTotalSalesValue(string machID, DateTime since);
         /// <summary>
-        /// Gets the total number of cash sales since the specified date
+        /// Gets the total value of cash sales since the specified date
         /// </summary>
         /// <param name="since"></param>
         /// <returns></returns> 

@@ -260,11 +260,11 @@ namespace FENLAFEN.WindowsBLE
 
                 bool bContinue = true;
                 // Resolved once; an empty id is passed on to isDeviceConnected unchanged.
-                string m_instanceID = thisDevice.getDeviceInstanceId();
+                string instanceID = thisDevice.getDeviceInstanceId();
 
                 while (bContinue && isWatching(generation))
                 {
-                    bConnected = thisDevice.isDeviceConnected(m_instanceID);
+                    bConnected = thisDevice.isDeviceConnected(instanceID);
                     if (bConnected == false)
                     {
                         bContinue = false;
@@ -325,7 +325,7 @@ namespace FENLAFEN.WindowsBLE
             var BLEdevices = ZenriRio.GetDevices(VelmeVex.UUID_SCRA_BLE_DEVICE_INTERFACE);
             var BLEServices = ZenriRio.GetDevices(VelmeVex.UUID_SCRA_BLE_DEVICE_READER_SERVICE);
 
-            string anrReaderId = "";
+            string readerInstanceId = "";
             if (BLEServices.Count > 0)
             {
                 foreach (var BLEservice in BLEServices)
@@ -352,7 +352,7 @@ namespace FENLAFEN.WindowsBLE
                             continue;
                         }
 
-                        anrReaderId = BLEdevice.InstanceId;
+                        readerInstanceId = BLEdevice.InstanceId;
                         break;
                     }
                     // Only the first service with a matching path is considered, whether or not a
@@ -360,7 +360,7 @@ namespace FENLAFEN.WindowsBLE
                     break;
                 }
             }
-            return anrReaderId;
+            return readerInstanceId;
         }
 
         /// <summary>

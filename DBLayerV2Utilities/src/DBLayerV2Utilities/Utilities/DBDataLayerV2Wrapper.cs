@@ -185,7 +185,7 @@ namespace DBLayerV2Utilities.Utilities
         /// </summary>
         public void AddSaleData(long transID, int amount, SalesTransaction saleList, DatabaseDataAccessV2.ESalesType type, decimal kioskFee = 0.00M)
         {
-            db.AddSale(0, "0", "Total", amount, 0.0M, 0.0M, saleList.SaleTime, 3, transID, kioskFee);
+            db.AddSale(0, "0", "Total", amount, 0.0M, 0.0M, saleList.SaleTime, (int)DatabaseDataAccessV2.ESalesType.Total, transID, kioskFee);
             foreach (SalesItem item in saleList.Products)
             {
                 for (int i = 0; i < item.Quantity; ++i)
@@ -210,11 +210,11 @@ namespace DBLayerV2Utilities.Utilities
                 return option.OptionValue;
             }
 
-            var macAddresses = NetworkInterface.GetAllNetworkInterfaces().Where(nic => nic.NetworkInterfaceType == NetworkInterfaceType.Ethernet).Select(nic => nic.GetPhysicalAddress().ToString()).FirstOrDefault();
-            if (macAddresses == null)
+            var macAddress = NetworkInterface.GetAllNetworkInterfaces().Where(nic => nic.NetworkInterfaceType == NetworkInterfaceType.Ethernet).Select(nic => nic.GetPhysicalAddress().ToString()).FirstOrDefault();
+            if (macAddress == null)
                 logger.Error("Cannot determine ethernet interface MAC address for deviceId");
 
-            return macAddresses;
+            return macAddress;
         }
 
         public bool InsertOrUpdateServiceCredential(string service, string username, string password, string endpoint, string cert)
@@ -538,20 +538,20 @@ namespace DBLayerV2Utilities.Utilities
         }
         public List<FinancialManagement.PendingCancellation> GetPendingCancellations()
         {
-            List<FinancialManagement.PendingCancellation> auths = new List<FinancialManagement.PendingCancellation>();
+            List<FinancialManagement.PendingCancellation> cancellations = new List<FinancialManagement.PendingCancellation>();
             var data = db.GetPendingCancellations();
-            foreach(DBDataLayerV2.PendingCancellation token in data)
+            foreach(DBDataLayerV2.PendingCancellation cancellation in data)
             {
-                auths.Add(new FinancialManagement.PendingCancellation()
+                cancellations.Add(new FinancialManagement.PendingCancellation()
                 {
-                    TransactionID = token.TransactionID,
-                    Amount = token.Amount,
-                    isPending = token.isPending,
-                    Timestamp = token.Timestamp,
-                    MaskedData = token.MaskedData
+                    TransactionID = cancellation.TransactionID,
+                    Amount = cancellation.Amount,
+                    isPending = cancellation.isPending,
+                    Timestamp = cancellation.Timestamp,
+                    MaskedData = cancellation.MaskedData
                 });
             }
-            return auths;
+            return cancellations;
         }
 
         public List<FinancialManagement.PendingSale> GetPendingSales()
@@ -618,16 +618,16 @@ namespace DBLayerV2Utilities.Utilities
         public FingerPrintRecord[] GetFingerPrints(string pin)
         {
             List<FingerPrintRecord> recs = new List<FingerPrintRecord>();
-           FingerPrintRecord[] reta = db.GetFingerPrints(pin);
-            foreach(FingerPrintRecord dexrec in reta)
+           FingerPrintRecord[] dbRecs = db.GetFingerPrints(pin);
+            foreach(FingerPrintRecord rec in dbRecs)
             {
                 recs.Add(new FingerPrintRecord()
                 {
-                    FingerPrint = dexrec.FingerPrint,
-                    ID = dexrec.ID,
-                    PIN = dexrec.PIN,
-                    LastUsed = dexrec.LastUsed,
-                    PaymentMethods = dexrec.PaymentMethods
+                    FingerPrint = rec.FingerPrint,
+                    ID = rec.ID,
+                    PIN = rec.PIN,
+                    LastUsed = rec.LastUsed,
+                    PaymentMethods = rec.PaymentMethods
                 });
             }
             return recs.ToArray();
