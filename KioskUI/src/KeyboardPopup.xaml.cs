@@ -111,10 +111,7 @@ namespace KioskUI
             tbText.Text += ".com";
             // Runs before validation so the address is checked in its trimmed, single-line form.
             CheckLength();
-            if (args.KBReturnType == KeyboardReturnType.LOYALTY_CARD_WEBSITE)
-                CheckText();
-            else
-                btnAccept.IsEnabled = IsValidEmail(tbText.Text);
+            CheckText();
             tbText.SelectionStart = tbText.Text.Length;
         }
 
