@@ -111,7 +111,7 @@ namespace KioskUI
 
             // Fee tax is rounded to whole cents, with halves rounded away from zero, and stored as
             // integer cents. Example: 1.50 * 0.08 = 0.12, stored as 12.
-            winMain.KioskFeeTax = (int)System.Math.Round(System.Math.Round(kioskFeeAmount * taxRate, 2, MidpointRounding.AwayFromZero) * 100);
+            winMain.KioskFeeTax = System.Math.Round(kioskFeeAmount * taxRate, 2, MidpointRounding.AwayFromZero).DollarsToCents();
             // The fee tax is added back as dollars, so the Tax line includes it.
             taxTotal += winMain.KioskFeeTax / 100.0;
 

@@ -410,7 +410,7 @@ namespace KioskUI
 
             // Fee tax in cents. It is rounded to two places first, then scaled. For example, a
             // 2.00 fee at rate 0.1 gives 0.20, stored as 20.
-            winMain.KioskFeeTax = (int)Math.Round(Math.Round(feeVal * taxTotal, 2, MidpointRounding.AwayFromZero) * 100.00);
+            winMain.KioskFeeTax = Math.Round(feeVal * taxTotal, 2, MidpointRounding.AwayFromZero).DollarsToCents();
             // The payment side gets this fee tax, in cents, through AuthFee and creditFinalizePayment
             // (KioskFee + KioskFeeTax); no credit handler holds a KioskFeeTax of its own.
 
