@@ -163,6 +163,11 @@ namespace KioskTests
             Swipe(Credit);
             Assert.True(ready.Wait(15000));
             Take(infos);
+            // A refill the provider cannot be reached for is reported as failed.
+            services.Stop();
+            handler.AddCredit(1000);
+            Assert.Equal(FinancialResult.RES_FAILED, Take(refills).ReturnCode);
+            services.Start();
             handler.AddCredit(1000);
             Assert.Equal(FinancialResult.RES_APPROVED, Take(refills).ReturnCode);
             Assert.Equal(3500, Balance(Loyalty));

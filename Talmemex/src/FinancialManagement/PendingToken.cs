@@ -13,5 +13,6 @@ namespace FinancialManagement
         public string cardID { get; set; }
         public string CustomerID { get; set; }
         public DateTime Timestamp { get; set; }
+        public string MaskedData { get; set; }
     }
 }

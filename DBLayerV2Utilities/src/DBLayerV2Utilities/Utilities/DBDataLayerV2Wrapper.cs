@@ -531,7 +531,8 @@ namespace DBLayerV2Utilities.Utilities
                     cardID = token.cardID,
                     Token = token.Token,
                     CustomerID = token.cardID,
-                    Timestamp = token.Timestamp
+                    Timestamp = token.Timestamp,
+                    MaskedData = token.MaskedData
                 });
             }
             return auths;

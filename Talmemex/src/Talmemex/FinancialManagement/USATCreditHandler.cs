@@ -1644,6 +1644,7 @@ namespace Talmemex.FinancialManagement
                 {
                     if (ExceptionIsCommError(e) && _online) onNetworkFailure();
                     logger.Info("Error adding Loyalty Credit");
+                    onRefillCompleted(new FinancialTransactionEventArgs(swipeTransactionID, Amount, FinancialResult.RES_FAILED, null, TransactionType.Credit, CardType.NA, true));
                 }
             }
         }
@@ -1745,6 +1746,7 @@ namespace Talmemex.FinancialManagement
                 {
                     if (ExceptionIsCommError(e) && _online) onNetworkFailure();
                     logger.Error(e, "Network comm error during credit card token recharge");
+                    onRefillCompleted(new FinancialTransactionEventArgs(swipeTransactionID, credit, FinancialResult.RES_FAILED, null, TransactionType.Credit, CardType.Token, true));
                 }
                 return FinancialResult.RES_FAILED;
             }
@@ -2388,10 +2390,11 @@ namespace Talmemex.FinancialManagement
                             {
                                 HasPendingOfflineTransactions = true;
                                 if (ExceptionIsCommError(ex) && _online) onNetworkFailure();
-                                // If the batch call throws, the pair is also stored as a pending
-                                // sale, so runOfflineSales settles it by ID later. The pending
-                                // auth itself stays stored as well.
+                                // If the batch call throws, the pair is stored as a pending sale,
+                                // so runOfflineSales settles it by ID later, and the pending auth
+                                // is completed so it is not authorised again.
                                 Storage.StoreOfflineSale(transID, auth.Amount, auth.MaskedData);
+                                Storage.CompleteOfflineAuth(auth.ID);
                                 HasPendingOfflineTransactions = true;
                             }
                         }
@@ -2458,9 +2461,10 @@ namespace Talmemex.FinancialManagement
                         {
                             HasPendingOfflineTransactions = true;
                             if (ExceptionIsCommError(ex) && _online) onNetworkFailure();
-                            // This stores the current masked value, not one from the pending
-                            // token.
-                            Storage.StoreOfflineSale(transID, tok.Amount, masked);
+                            // As for card auths: stored as a pending sale with the token's
+                            // masked value, and the pending token auth is completed.
+                            Storage.StoreOfflineSale(transID, tok.Amount, tok.MaskedData);
+                            Storage.CompleteOfflineTokenAuth(tok.ID);
                             HasPendingOfflineTransactions = true;
                         }
                     }
