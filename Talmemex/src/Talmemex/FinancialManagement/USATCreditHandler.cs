@@ -2336,8 +2336,8 @@ namespace Talmemex.FinancialManagement
         /// <summary>
         /// Replays stored offline card payments. Each gets its own ID, starting at transID and
         /// counting up, and the next unused ID is returned for the following stage. An auth reply
-        /// of code 2 is followed by a batch with the same ID. Only a batch reply of code 1 removes
-        /// the stored auth.
+        /// of code 2 is followed by a batch with the same ID. A batch reply of code 1 removes the
+        /// stored auth; a batch that throws moves it to a pending sale.
         /// </summary>
         private long runOfflineCardAuths(long transID)
         {
